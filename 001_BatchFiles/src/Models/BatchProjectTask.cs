@@ -1,0 +1,374 @@
+using BatchFiles.Models.Logging;
+using BatchFiles.ViewModels;
+using MyLibrary;
+using System.Text.RegularExpressions;
+
+namespace BatchFiles.Models;
+
+/// <summary>
+/// Runs a list of operations over a list of items, recording progress indices so a run stopped by a
+/// failure can resume just after the item that failed.
+/// </summary>
+internal class BatchProjectTask
+{
+	private BatchProjectTaskStatus status;
+	private IList<Operation> operations;
+	private int? currentOperationIndex;
+	private Operation? currentOperation;
+	private IList<FileSystemInfo> files;
+	private int? currentFileIndex;
+	private int processedFileCount;
+	private FileSystemInfo? currentFile;
+	private List<FileSystemInfo>? subFiles;
+	private int? currentSubFileIndex;
+	private FileSystemInfo? currentSubFile;
+	private List<ITaskLogItem> logItems = new List<ITaskLogItem>();
+
+	public BatchProjectTask(IList<Operation> operations, IList<FileSystemInfo> files)
+	{
+		this.status = BatchProjectTaskStatus.WaitingToRun;
+		this.operations = operations;
+		this.files = files;
+	}
+
+	public List<ITaskLogItem> LogItems => this.logItems;
+
+	public BatchProjectTaskStatus Status => this.status;
+
+	public int? CurrentOperationIndex => this.currentOperationIndex;
+
+	public Operation? CurrentOperation => this.currentOperation;
+
+	public int? CurrentFileIndex => this.currentFileIndex;
+
+	public FileSystemInfo? CurrentFile => this.currentFile;
+
+	public int? CurrentSubFileIndex => this.currentSubFileIndex;
+
+	public FileSystemInfo? CurrentSubFile => this.currentSubFile;
+
+	private void Start(CancellationToken token)
+	{
+		if (this.status != BatchProjectTaskStatus.WaitingToRun)
+			throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"異常な状態で開始しようとしました (状態: {this.status})。");
+		this.status = BatchProjectTaskStatus.Running;
+		// Log items are appended from the worker thread started by StartAsync; readers on other
+		// threads see an unsynchronized list.
+		this.logItems.Add((ITaskLogItem)new MessageLogItem("一括処理を開始します。"));
+		this.Run(token);
+	}
+
+	public async Task StartAsync(CancellationToken token)
+	{
+		BatchProjectTask batchProjectTask = this;
+		CancellationToken token1 = token;
+		await Task.Run((Action)(() => batchProjectTask.Start(token1)));
+	}
+
+	private void ResumeNext(CancellationToken token)
+	{
+		// Only a run stopped by an exception (Canceled) can resume; CanceledByUser and
+		// RanToCompletion cannot.
+		if (this.status != BatchProjectTaskStatus.Canceled)
+			throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"異常な状態で再開しようとしました (状態: {this.status})。");
+		if (!this.currentOperationIndex.HasValue || !this.currentFileIndex.HasValue)
+			throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("現在の操作のインデックス、または現在のファイルのインデックスが取得できません。");
+		int operationIndex = this.currentOperationIndex.Value;
+		int fileIndex;
+		List<FileSystemInfo>? subFiles;
+		int startSubFileIndex;
+		// Without a sub-file list, the failure was on a top-level item, so resume moves to the
+		// next item of the same operation.
+		if (this.subFiles == null)
+		{
+			fileIndex = this.currentFileIndex.Value + 1;
+			subFiles = (List<FileSystemInfo>?) null;
+			startSubFileIndex = 0;
+		}
+		else
+		{
+			if (!this.currentSubFileIndex.HasValue)
+				throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("現在の対象ファイルのインデックスが取得できません。");
+			// With a sub-file list, resume stays on the same item and reuses the already sorted
+			// list, starting after the failed entry, so a re-enumeration cannot reorder or skip
+			// entries.
+			fileIndex = this.currentFileIndex.Value;
+			subFiles = this.subFiles;
+			startSubFileIndex = this.currentSubFileIndex.Value + 1;
+		}
+		this.status = BatchProjectTaskStatus.Running;
+		this.logItems.Add((ITaskLogItem) new MessageLogItem("一括処理を再開します。"));
+		this.Run(operationIndex, fileIndex, subFiles, startSubFileIndex, token);
+	}
+
+	public async Task ResumeNextAsync(CancellationToken token)
+	{
+		BatchProjectTask batchProjectTask = this;
+		CancellationToken token1 = token;
+		await Task.Run((Action) (() => batchProjectTask.ResumeNext(token1)));
+	}
+
+	private void Run(CancellationToken token) => this.Run(0, 0, (List<FileSystemInfo>?) null, 0, token);
+
+	private void Run(
+	  int startOperationIndex,
+	  int startFileIndex,
+	  List<FileSystemInfo>? startSubFiles,
+	  int startSubFileIndex,
+	  CancellationToken token)
+	{
+		try
+		{
+			// Start indices apply only to the first pass; startFileIndex is reset after each
+			// operation and the sub-file start after each item.
+			for (int operationIndex = startOperationIndex; operationIndex < this.operations.Count; ++operationIndex)
+			{
+				this.currentOperationIndex = new int?(operationIndex);
+				this.currentOperation = this.operations[operationIndex];
+				// No-op and unknown commands are skipped without touching the current file or
+				// sub-file state.
+				if (!(this.currentOperation.Command is OperationCommands.NoOperationCommand) && !(this.currentOperation.Command is OperationCommands.UnknownCommand))
+				{
+					OperationTarget? target = this.currentOperation.Parameters["Target"] as OperationTarget?;
+					FileFilter? filter = this.currentOperation.Parameters["Filter"] as FileFilter?;
+					if (!target.HasValue || !filter.HasValue)
+						throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("対象パラメーター、またはフィルターパラメーターが見つかりません。");
+					string? filterPatternAsRegex = null;
+					if (filter.Value.FilterPattern.Length > 0)
+					{
+						// Converts a wildcard pattern to an anchored regex: escape everything,
+						// then restore * as .* and ? as a single character; for example "a*.txt"
+						// becomes "^a.*\.txt$".
+						filterPatternAsRegex = string.Format("^{0}$", (object) Regex.Escape(filter.Value.FilterPattern));
+						filterPatternAsRegex = filterPatternAsRegex.Replace("\\*", ".*");
+						filterPatternAsRegex = filterPatternAsRegex.Replace("\\?", ".");
+					}
+					for (int fileIndex = startFileIndex; fileIndex < this.files.Count; ++fileIndex)
+					{
+						try
+						{
+							this.currentFileIndex = new int?(fileIndex);
+							this.currentFile = this.files[fileIndex];
+							// Cleared before each item so a failure on a Self target leaves
+							// subFiles null, which ResumeNext reads as "resume at the next item".
+							this.subFiles = null;
+							this.currentSubFileIndex = new int?();
+							this.currentSubFile = null;
+							if (target.Value.Type == OperationTargetType.Self)
+							{
+								bool isTarget;
+								switch (filter.Value.FilterType)
+								{
+									case FileFilterType.None:
+										isTarget = true;
+										break;
+									case FileFilterType.Directory:
+										isTarget = this.currentFile is DirectoryInfo;
+										break;
+									case FileFilterType.EmptyDirectory:
+										isTarget = this.currentFile is DirectoryInfo directory && directory.GetFileSystemInfos().Length == 0;
+										break;
+									case FileFilterType.File:
+										isTarget = this.currentFile is FileInfo;
+										break;
+									default:
+										throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"フィルターの種類が不正です (種類: {filter.Value.FilterType}) 。");
+								}
+								if (isTarget && (filterPatternAsRegex == null || Regex.IsMatch(this.currentFile.Name, filterPatternAsRegex)))
+								{
+									OperationLogItem logItem = new OperationLogItem("ファイル操作を実行します。", this.currentOperation.Command.Name, this.currentFile.FullName);
+									BatchProjectTask.WriteParameterLogData(logItem, this.currentOperation);
+									try
+									{
+										// The count is incremented before Execute, so the
+										// zero-based index passed is count - 1 and still counts an
+										// item whose command throws.
+										++this.processedFileCount;
+										FileSystemInfo fileSystemInfo = this.currentOperation.Command.Execute(this.currentFile, this.currentOperation.Parameters, new BatchFiles.OperationCommands.CommandContext(logItem.GetWriter(), (BatchFiles.OperationCommands.IPasswordDecryptor) PasswordDecryptor.Default, this.processedFileCount - 1, this.processedFileCount - 1));
+										if (!logItem.Result.HasValue)
+											logItem.WriteResult(OperationResult.Success, null, null);
+										// A command may return a replacement entry, such as after
+										// a rename, which later operations then use for this item.
+										if (fileSystemInfo != null)
+											this.files[fileIndex] = fileSystemInfo;
+									}
+									catch (Exception ex)
+									{
+										// A result already written by the command is kept; only
+										// unrecorded failures get the exception message.
+										if (!ex.ForDebug() && !logItem.Result.HasValue)
+											logItem.WriteResult(OperationResult.Failed, ex.Message, ex);
+										throw;
+									}
+									finally
+									{
+										logItem.WriteEndTime();
+										this.logItems.Add((ITaskLogItem) logItem);
+									}
+									// Cancellation is checked only after an item finishes, so an
+									// item is never abandoned midway; the resulting
+									// OperationCanceledException sets CanceledByUser, which cannot
+									// be resumed.
+									token.ThrowIfCancellationRequested();
+								}
+							}
+							else
+							{
+								if (startSubFiles != null)
+								{
+									this.subFiles = startSubFiles;
+								}
+								else
+								{
+									switch (target.Value.Type)
+									{
+										case OperationTargetType.ChildFiles:
+											this.subFiles = new List<FileSystemInfo>();
+											if (this.currentFile is DirectoryInfo)
+											{
+												// A non-directory item yields an empty list, so the
+												// operation silently does nothing for it.
+												this.subFiles.AddRange(BatchProjectTask.ConvertToSubFiles((DirectoryInfo) this.currentFile, filter.Value.FilterType, filter.Value.FilterPattern));
+												break;
+											}
+											break;
+										case OperationTargetType.GrandchildFiles:
+											this.subFiles = new List<FileSystemInfo>();
+											if (this.currentFile is DirectoryInfo)
+											{
+												foreach (DirectoryInfo directory in ((DirectoryInfo) this.currentFile).GetDirectories())
+													this.subFiles.AddRange(BatchProjectTask.ConvertToSubFiles(directory, filter.Value.FilterType, filter.Value.FilterPattern));
+												break;
+											}
+											break;
+										default:
+											throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"操作の対象が不正です (種類: {target.Value}) 。");
+									}
+									// The list is sorted once before iteration; a resumed run
+									// reuses this order.
+									if (target.Value.SortProperty != TargetFileSortProperty.None)
+									{
+										FileComparer comparer = new FileComparer();
+										comparer.Options = new FileSortOptions(target.Value.SortProperty, target.Value.SortDirection);
+										this.subFiles.Sort((IComparer<FileSystemInfo>) comparer);
+									}
+								}
+								for (int sIndex = startSubFileIndex; sIndex < this.subFiles.Count; ++sIndex)
+								{
+									this.currentSubFileIndex = new int?(sIndex);
+									this.currentSubFile = this.subFiles[sIndex];
+									OperationLogItem logItem = new OperationLogItem("ファイル操作を実行します。", this.currentOperation.Command.Name, this.currentSubFile.FullName);
+									BatchProjectTask.WriteParameterLogData(logItem, this.currentOperation);
+									try
+									{
+										++this.processedFileCount;
+										// Unlike the Self case, the return value is ignored and
+										// the second index is the position within this sub-file
+										// list.
+										this.currentOperation.Command.Execute(this.currentSubFile, this.currentOperation.Parameters, new BatchFiles.OperationCommands.CommandContext(logItem.GetWriter(), (BatchFiles.OperationCommands.IPasswordDecryptor) PasswordDecryptor.Default, this.processedFileCount - 1, sIndex));
+										if (!logItem.Result.HasValue)
+											logItem.WriteResult(OperationResult.Success, null, null);
+									}
+									catch (Exception ex)
+									{
+										if (!ex.ForDebug() && !logItem.Result.HasValue)
+											logItem.WriteResult(OperationResult.Failed, ex.Message, ex);
+										throw;
+									}
+									finally
+									{
+										logItem.WriteEndTime();
+										this.logItems.Add((ITaskLogItem) logItem);
+									}
+									token.ThrowIfCancellationRequested();
+								}
+							}
+						}
+						finally
+						{
+							// Runs even when an exception propagates, but the outer catch ends the
+							// loop, so the resume state in the fields is what matters.
+							startSubFiles = null;
+							startSubFileIndex = 0;
+						}
+					}
+					startFileIndex = 0;
+				}
+			}
+			this.status = BatchProjectTaskStatus.RanToCompletion;
+			this.logItems.Add((ITaskLogItem) new MessageLogItem("一括処理を完了します。"));
+		}
+		catch (OperationCanceledException)
+		{
+			this.status = BatchProjectTaskStatus.CanceledByUser;
+			this.logItems.Add((ITaskLogItem) new MessageLogItem("ユーザーが中断したため、一括処理を終了します。"));
+		}
+		catch
+		{
+			// Any other exception marks the run as resumable and is rethrown to the caller.
+			this.status = BatchProjectTaskStatus.Canceled;
+			this.logItems.Add((ITaskLogItem) new MessageLogItem("問題が発生したため、一括処理を中断します。"));
+			throw;
+		}
+	}
+
+	/// <summary>
+	/// Uses the file system's own wildcard matching, unlike the regex used for Self targets; an
+	/// empty pattern means no name filter.
+	/// </summary>
+	internal static IEnumerable<FileSystemInfo> ConvertToSubFiles(
+	  DirectoryInfo directory,
+	  FileFilterType filterType,
+	  string filterPattern)
+	{
+		switch (filterType)
+		{
+			case FileFilterType.None:
+				return filterPattern.Length <= 0 ? ((IEnumerable<FileSystemInfo>) directory.GetFileSystemInfos()).Cast<FileSystemInfo>() : ((IEnumerable<FileSystemInfo>) directory.GetFileSystemInfos(filterPattern)).Cast<FileSystemInfo>();
+			case FileFilterType.Directory:
+				return filterPattern.Length <= 0 ? ((IEnumerable<DirectoryInfo>) directory.GetDirectories()).Cast<FileSystemInfo>() : ((IEnumerable<DirectoryInfo>) directory.GetDirectories(filterPattern)).Cast<FileSystemInfo>();
+			case FileFilterType.EmptyDirectory:
+				// EmptyDirectory enumerates each directory again to test emptiness, once per
+				// candidate.
+				return filterPattern.Length <= 0 ? ((IEnumerable<DirectoryInfo>) directory.GetDirectories()).Where<DirectoryInfo>((Func<DirectoryInfo, bool>) (c => c.GetFileSystemInfos().Length == 0)).Cast<FileSystemInfo>() : ((IEnumerable<DirectoryInfo>) directory.GetDirectories(filterPattern)).Where<DirectoryInfo>((Func<DirectoryInfo, bool>) (d => d.GetFileSystemInfos().Length == 0)).Cast<FileSystemInfo>();
+			case FileFilterType.File:
+				return filterPattern.Length <= 0 ? ((IEnumerable<FileInfo>) directory.GetFiles()).Cast<FileSystemInfo>() : ((IEnumerable<FileInfo>) directory.GetFiles(filterPattern)).Cast<FileSystemInfo>();
+			default:
+				throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"フィルターの種類が不正です (種類: {filterType}) 。");
+		}
+	}
+
+	internal static void WriteParameterLogData(OperationLogItem logItem, Operation operation)
+	{
+		BatchFiles.OperationCommands.IParameterDefinitionProvider parameterDefinitionProvider = operation.Command.GetParameterDefinitionProvider();
+		foreach (string key in operation.Parameters.Keys)
+		{
+			// Target and Filter are left out because they are structural parameters, not command
+			// settings.
+			if (!(key == "Target") && !(key == "Filter"))
+			{
+				ParameterViewModel parameterViewModel = new ParameterViewModel(operation.Parameters, key, parameterDefinitionProvider);
+				string name = parameterViewModel.Name;
+				string? str1;
+				switch (parameterViewModel.Type)
+				{
+					case BatchFiles.OperationCommands.ParameterType.BoolParameter:
+						str1 = parameterViewModel.BoolValueAsString;
+						break;
+					case BatchFiles.OperationCommands.ParameterType.EnumParameter:
+						str1 = parameterViewModel.EnumValueAsString;
+						break;
+					case BatchFiles.OperationCommands.ParameterType.PasswordParameter:
+						str1 = parameterViewModel.PasswordValueAsString;
+						break;
+					default:
+						object? obj = operation.Parameters[key];
+						str1 = obj != null ? obj.ToString() : (string?) null;
+						break;
+				}
+				string? str2 = str1;
+				logItem.WriteData("パラメーター", name, str2);
+			}
+		}
+	}
+}

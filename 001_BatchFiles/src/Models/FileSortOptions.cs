@@ -1,0 +1,39 @@
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+
+namespace BatchFiles.Models;
+
+internal struct FileSortOptions
+{
+  public TargetFileSortProperty Property;
+  public ListSortDirection Direction;
+
+  public FileSortOptions(TargetFileSortProperty property, ListSortDirection direction)
+  {
+    this.Property = property;
+    this.Direction = direction;
+  }
+
+  /// <summary>
+  /// A boxed value of a different type yields a null cast and therefore false.
+  /// </summary>
+  public override bool Equals([NotNullWhen(true)] object? obj) => this.Equals(obj as FileSortOptions?);
+
+  public bool Equals(FileSortOptions? obj)
+  {
+    if (!obj.HasValue)
+      return false;
+    TargetFileSortProperty property1 = this.Property;
+    ListSortDirection direction1 = this.Direction;
+    TargetFileSortProperty property2 = obj.Value.Property;
+    ListSortDirection direction2 = obj.Value.Direction;
+    return property1 == property2 && direction1 == direction2;
+  }
+
+  public override int GetHashCode() => (this.Property, this.Direction).GetHashCode();
+
+  /// <summary>
+  /// No operator != is defined here.
+  /// </summary>
+  public static bool operator ==(FileSortOptions? x, FileSortOptions? y) => x.HasValue ? x.Equals((object?) y) : !y.HasValue;
+}

@@ -1,0 +1,22 @@
+namespace BatchFiles.Models;
+
+/// <summary>
+/// ファイル操作の対象の種類を定義します。
+/// </summary>
+internal enum OperationTargetType
+{
+    /// <summary>
+    /// ファイル自身
+    /// </summary>
+    File,
+
+    /// <summary>
+    /// すべての子ファイル
+    /// </summary>
+    ChildFiles,
+
+    /// <summary>
+    /// すべての孫ファイル
+    /// </summary>
+    GrandchildFiles
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace MyLibrary;
+
+public static class DictionaryExtensions
+{
+    /// <summary>
+    /// 優先される Dictionary<TKey, TValue> と副 Dictionary<TKey, TValue> を結合した 結果を作成し、それを Dictionary<TKey, TValue> に変換します。
+    /// 結合した後に探し出せるキーは、副 Dictionary のキーに優先されるようにします。
+    /// </summary>
+    /// <param name="primayDictionary">優先される Dictionary</param>
+    /// <param name="secondaryDictionary">副 Dictionary</param>
+    public static Dictionary<TKey, TValue> Concat<TKey, TValue>(Dictionary<TKey, TValue> primayDictionary, Dictionary<TKey, TValue> secondaryDictionary) where TKey : notnull
+        => primayDictionary.UnionBy(secondaryDictionary, keyValuePair => keyValuePair.Key).ToDictionary();
+}

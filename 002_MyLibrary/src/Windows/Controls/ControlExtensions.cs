@@ -1,0 +1,79 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace MyLibrary.Windows.Controls;
+
+public static class ControlExtensions
+{
+    /// <summary>
+    /// Walks up the visual tree until it reaches an element of either type; returns null when the
+    /// root is passed without a match. With withoutSelf false, d itself can be the result.
+    /// </summary>
+    public static DependencyObject? FindAncester<TAncester1, TAncester2>(DependencyObject d, bool withoutSelf = true)
+        where TAncester1 : DependencyObject
+        where TAncester2 : DependencyObject
+    {
+        if (withoutSelf) d = VisualTreeHelper.GetParent(d);
+        while (d is not null and not TAncester1 and not TAncester2)
+            d = VisualTreeHelper.GetParent(d);
+        return d;
+    }
+
+    public static (TreeViewItem Item, IndexPath IndexPath)? GetItem(TreeView treeView, Point p)
+    {
+        // The first result is a header the point lies above or on; the second is the last realized
+        // entry seen, used when the point is below every header.
+        var (item1, item2) = GetItemCore(treeView, null, p, []);
+        if (item1 is not null)
+            return (item1.Value.Item1, new(item1.Value.Item2));
+        if (item2 is not null)
+            return (item2.Value.Item1, new(item2.Value.Item2));
+        return null;
+    }
+
+    /// <summary>
+    /// Depth-first walk in display order, so the first header whose bottom is at or below p.Y is
+    /// the topmost row containing the point. Containers that are not generated, for example
+    /// virtualized ones, are skipped.
+    /// </summary>
+    private static ((TreeViewItem, int[])?, (TreeViewItem, int[])?) GetItemCore(
+        TreeView treeView, TreeViewItem? parent, Point p, int[] indexPath)
+    {
+        (TreeViewItem, int[])? backupItem = null;
+
+        var ig = parent is null ? treeView.ItemContainerGenerator : parent.ItemContainerGenerator;
+        for (var i = 0; i < ig.Items.Count; i++)
+        {
+            if (ig.ContainerFromIndex(i) is not TreeViewItem item)
+                continue;
+
+            // Records the current path, so a point below everything resolves to the last visible
+            // entry.
+            backupItem = (item, [.. indexPath, i]);
+
+            var headerBounds = GetItemHeaderBounds(treeView, item);
+            // Only Y is compared, so any point level with a header matches it, whatever its X
+            // position.
+            if (p.Y <= headerBounds.Bottom)
+                return ((item, [.. indexPath, i]), null);
+
+            var (ret1, ret2) = GetItemCore(treeView, item, p, [.. indexPath, i]);
+            if (ret1 is not null)
+                return (ret1.Value, null);
+            if (ret2 is not null)
+                backupItem = ret2.Value;
+        }
+
+        return (null, backupItem);
+    }
+
+    public static Rect GetItemHeaderBounds(TreeView treeView, TreeViewItem item)
+    {
+        // The header is at the item's top-left corner, with the header part's size, so the child
+        // rows are left out. Throws if the template has no PART_Header.
+        var itemTopLeftPos = item.TransformToAncestor(treeView).Transform(new());
+        var header = (FrameworkElement)item.Template.FindName("PART_Header", item);
+        return new(itemTopLeftPos.X, itemTopLeftPos.Y, header.ActualWidth, header.ActualHeight);
+    }
+}
