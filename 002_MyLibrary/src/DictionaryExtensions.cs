@@ -11,6 +11,6 @@ public static class DictionaryExtensions
     /// </summary>
     /// <param name="primayDictionary">優先される Dictionary</param>
     /// <param name="secondaryDictionary">副 Dictionary</param>
-    public static Dictionary<TKey, TValue> Concat<TKey, TValue>(Dictionary<TKey, TValue> primayDictionary, Dictionary<TKey, TValue> secondaryDictionary) where TKey : notnull
+    public static Dictionary<TKey, TValue> Concat<TKey, TValue>(this Dictionary<TKey, TValue> primayDictionary, Dictionary<TKey, TValue> secondaryDictionary) where TKey : notnull
         => primayDictionary.UnionBy(secondaryDictionary, keyValuePair => keyValuePair.Key).ToDictionary();
 }

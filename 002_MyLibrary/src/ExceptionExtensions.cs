@@ -31,5 +31,5 @@ public static class ExceptionExtensions
     /// デバッグ用の例外かどうかを返す。
     /// </summary>
     /// <param name="e">例外</param>
-    public static bool ForDebug(Exception e) => e.Data[ForDebugKey] is true;
+    public static bool ForDebug(this Exception e) => e.Data[ForDebugKey] is true;
 }

@@ -14,7 +14,7 @@ public static class FileSystemInfoExtensions
     /// <param name="path">パス</param>
     /// <param name="knownAsDirectory">既にディレクトリとして判明しているかどうか</param>
     /// <param name="knownAsFile">既にファイルとして判明しているかどうか</param>
-    public static FileSystemInfo? CreateFileSystemInfoWhenExists(string path, bool knownAsDirectory = false, bool knownAsFile = false)
+    public static FileSystemInfo? CreateFileSystemInfoWhenExists(this string path, bool knownAsDirectory = false, bool knownAsFile = false)
     {
         // Both flags set would skip both existence checks, so the combination is rejected.
         if (knownAsDirectory && knownAsFile) throw ExceptionExtensions.CreateArgumentExceptionForDebug("knownAsDirectory と knownAsFile の両方に True が指定されました。");
@@ -30,7 +30,7 @@ public static class FileSystemInfoExtensions
     /// ディレクトリの場合は末尾にディレクトリ セパレータを付けない。
     /// </summary>
     /// <param name="file">ファイル情報</param>
-    public static string GetFullPath(FileSystemInfo file) => file is DirectoryInfo ? Path.TrimEndingDirectorySeparator(Path.GetFullPath(file.FullName)) : Path.GetFullPath(file.FullName);
+    public static string GetFullPath(this FileSystemInfo file) => file is DirectoryInfo ? Path.TrimEndingDirectorySeparator(Path.GetFullPath(file.FullName)) : Path.GetFullPath(file.FullName);
 
     /// <summary>
     /// 同一の <see cref="FileSystemInfo" /> があるかどうかを返す。

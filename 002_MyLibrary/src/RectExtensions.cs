@@ -12,7 +12,7 @@ public static class RectExtensions
     /// </summary>
     /// <param name="baseRect">位置決定の土台となる Rect</param>
     /// <param name="r">target Rect。 Width, Height は固定し、 baseRect の中央を基準とした Location に位置を変更した Rect を返す。</param>
-    public static Rect Center(Rect baseRect, Rect r)
+    public static Rect Center(this Rect baseRect, Rect r)
     {
         // Example: base (0,0,100,100) and r of size 40x20 give location (30,40); a larger r gets a
         // negative offset.
@@ -25,7 +25,7 @@ public static class RectExtensions
     /// </summary>
     /// <param name="container">容器となる Rect</param>
     /// <param name="r">移動される Rect</param>
-    public static Rect OffsetIfNotContains(Rect container, Rect r)
+    public static Rect OffsetIfNotContains(this Rect container, Rect r)
     {
         if (!container.Contains(r))
         {

@@ -365,7 +365,7 @@ public class ConvertImageCommand : OperationCommand
         {
             ImageFormatParameterKey => ParameterType.Enum,
             QualityLevelParameterKey => ParameterType.String,
-            DirectoryPathParameterKey => ParameterType.Folder,
+            DirectoryPathParameterKey => ParameterType.DirectoryPath,
             DeleteOriginalFileParameterKey or SendToRecycleBinParameterKey => ParameterType.Boolean,
             ScalingModeParameterKey => ParameterType.Enum,
             ScalingWidthParameterKey => ParameterType.String,

@@ -154,7 +154,7 @@ internal class BatchProjectTask
 							this.subFiles = null;
 							this.currentSubFileIndex = new int?();
 							this.currentSubFile = null;
-							if (target.Value.Type == OperationTargetType.Self)
+							if (target.Value.Type == OperationTargetType.File)
 							{
 								bool isTarget;
 								switch (filter.Value.FilterType)
@@ -352,13 +352,13 @@ internal class BatchProjectTask
 				string? str1;
 				switch (parameterViewModel.Type)
 				{
-					case BatchFiles.OperationCommands.ParameterType.BoolParameter:
+					case BatchFiles.OperationCommands.ParameterType.Boolean:
 						str1 = parameterViewModel.BoolValueAsString;
 						break;
-					case BatchFiles.OperationCommands.ParameterType.EnumParameter:
+					case BatchFiles.OperationCommands.ParameterType.Enum:
 						str1 = parameterViewModel.EnumValueAsString;
 						break;
-					case BatchFiles.OperationCommands.ParameterType.PasswordParameter:
+					case BatchFiles.OperationCommands.ParameterType.Password:
 						str1 = parameterViewModel.PasswordValueAsString;
 						break;
 					default:

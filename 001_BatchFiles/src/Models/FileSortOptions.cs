@@ -32,8 +32,7 @@ internal struct FileSortOptions
 
   public override int GetHashCode() => (this.Property, this.Direction).GetHashCode();
 
-  /// <summary>
-  /// No operator != is defined here.
-  /// </summary>
   public static bool operator ==(FileSortOptions? x, FileSortOptions? y) => x.HasValue ? x.Equals((object?) y) : !y.HasValue;
+
+  public static bool operator !=(FileSortOptions? x, FileSortOptions? y) => !(x == y);
 }

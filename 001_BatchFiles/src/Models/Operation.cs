@@ -149,7 +149,7 @@ internal class Operation : IParameterDefinitionProvider
     {
         if (parameterKey == TargetParameterKey || parameterKey == FilterParameterKey)
         {
-            return ParameterType.ComboBox;
+            return ParameterType.OperationDefined;
         }
 
         return this.command.GetParameterDefinitionProvider().GetParameterType(parameterKey);

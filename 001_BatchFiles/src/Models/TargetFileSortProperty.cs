@@ -1,8 +1,12 @@
+using System.ComponentModel;
+
 namespace BatchFiles.Models;
 
 /// <summary>
 /// 対象のファイルの並べ替え操作に使用できる情報を定義します。
+/// None leaves the targets in their existing order.
 /// </summary>
+[TypeConverter(typeof(TargetFileSortPropertyConverter))]
 internal enum TargetFileSortProperty
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using BatchFiles.Models;
-using BatchFiles.ViewModels.ExecuteFavoriteOperation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,8 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 using MyLibrary;
-using MyLibrary.Collections.Generic;
-using MyLibrary.IO;
 using MyLibrary.Mvvm;
 using MyLibrary.Windows;
 using MyLibrary.Windows.Controls;

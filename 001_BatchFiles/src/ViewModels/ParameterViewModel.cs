@@ -236,7 +236,7 @@ namespace BatchFiles.ViewModels
         {
             OperationTarget targetValue;
             // パラメーターの種類が操作の対象でなく、パラメーターの値が操作の対象でない場合
-            if (Type != ParameterType.OperationTarget || Value is not OperationTarget parameterValue)
+            if (Type != ParameterType.OperationDefined || Value is not OperationTarget parameterValue)
             {
                 throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"操作の対象パラメーターではありません (キー: {Key}、種類: {Type})。");
             }
@@ -259,7 +259,7 @@ namespace BatchFiles.ViewModels
             FileFilter filterValue;
 
             // パラメーターの種類がファイルフィルターでなく、パラメーターの値がファイルフィルターでない場合
-            if (Type != ParameterType.OperationTarget || Value is not FileFilter parameterValue)
+            if (Type != ParameterType.OperationDefined || Value is not FileFilter parameterValue)
             {
                 throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"フィルターパラメーターではありません (キー: {Key}、種類: {Type})。");
             }
@@ -339,7 +339,7 @@ namespace BatchFiles.ViewModels
             get
             {
                 // パラメーターの種類が操作の対象でない場合
-                if (Type != ParameterType.OperationTarget)
+                if (Type != ParameterType.OperationDefined)
                 {
                     throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"操作の対象パラメーターではありません (キー: {Key}、種類: {Type})。");
                 }

@@ -61,6 +61,23 @@ namespace BatchFiles.ViewModels
         /// 対象ファイルの並べ替えの設定を取得または設定します。
         /// </summary>
         private partial FileSortOptions? SortOptions { get; set; }
+        private partial FileSortOptions? SortOptions
+        {
+            get => this.sortOptions;
+            set
+            {
+                this.sortOptions = value;
+                // null は並べ替えを解除し、現在の順序のままにする
+                this.ModelItems.Comparer = value.HasValue ? new TargetFileComparer { Options = value.Value } : null;
+                var columnInfos = new Dictionary<TargetFileSortProperty, ColumnInfo>(DefaultColumnInfos);
+                if (value.HasValue)
+                {
+                    columnInfos[value.Value.Property] = new(value.Value.Property, value.Value.Direction);
+                }
+                this.ColumnInfos = columnInfos;
+                this.NotifyPropertyChanged(nameof(ColumnInfos));
+            }
+        }
         #region コマンドの連動
         /// <summary>
         /// ファイルの並べ替えのコマンドを取得します。
@@ -213,7 +230,7 @@ namespace BatchFiles.ViewModels
                 parameter =>
                 {
                     // フォルダーの参照を開く
-                    var messageResponse = messenger.Send<ShowOpenFolderDialogBoxMessage>(new(multiselect: true));
+                    var messageResponse = messenger.Send<ShowOpenFolderDialogBoxMessage>(new(multiSelect: true));
                     // フォルダーの参照を開くダイアログボックスから結果が返ってきた場合
                     if (messageResponse.HasReceivedResponse)
                     {
@@ -245,7 +262,7 @@ namespace BatchFiles.ViewModels
                 parameter =>
                 {
                     // ファイルを開く
-                    var messageResponse = messenger.Send<ShowOpenFileDialogBoxMessage>(new(string.Empty, multiselect: true));
+                    var messageResponse = messenger.Send<ShowOpenFileDialogBoxMessage>(new(string.Empty, multiSelect: true));
                     // ファイルとフォルダーを開くダイアログボックスから結果が返ってきた場合
                     if (messageResponse.HasReceivedResponse)
                     {

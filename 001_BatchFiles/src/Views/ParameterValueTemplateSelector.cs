@@ -45,7 +45,7 @@ namespace BatchFiles.Views
                         return GetTemplate(PasswordTemplate, nameof(PasswordTemplate));
                     // Regex parameters are told apart by their key, and only "Target" and "Filter"
                     // are accepted; any other key goes to the invalid-type error.
-                    case ParameterType.Regex:
+                    case ParameterType.OperationDefined:
                         switch (parameterInfo.Key)
                         {
                             case "Target":

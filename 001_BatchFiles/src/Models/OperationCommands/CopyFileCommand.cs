@@ -147,9 +147,9 @@ public class CopyFileCommand : OperationCommand
     {
         return key switch
         {
-            DirectoryPathParameterKey => ParameterType.Path,
+            DirectoryPathParameterKey => ParameterType.DirectoryPath,
 
-            OverwriteParameterKey => ParameterType.CheckBox,
+            OverwriteParameterKey => ParameterType.Boolean,
 
             _ => throw ExceptionExtensions.CreateArgumentExceptionForDebug($"存在しないパラメーターのキーが指定されました (キー: {key})。")
         };

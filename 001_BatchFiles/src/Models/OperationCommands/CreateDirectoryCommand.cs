@@ -105,7 +105,7 @@ public class CreateDirectoryCommand : OperationCommand
     {
         return key switch
         {
-            DirectoryPathParameterKey => ParameterType.Path,
+            DirectoryPathParameterKey => ParameterType.DirectoryPath,
 
             _ => throw ExceptionExtensions.CreateArgumentExceptionForDebug($"存在しないパラメーターのキーが指定されました (キー: {key})。")
         };

@@ -77,7 +77,7 @@ public class DeleteFileCommand : OperationCommand
     {
         return key switch
         {
-            SendToRecycleBinParameterKey => ParameterType.CheckBox,
+            SendToRecycleBinParameterKey => ParameterType.Boolean,
 
             _ => throw ExceptionExtensions.CreateArgumentExceptionForDebug($"存在しないパラメーターのキーが指定されました (キー: {key})。")
         };

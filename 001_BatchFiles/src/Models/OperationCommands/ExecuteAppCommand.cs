@@ -166,10 +166,10 @@ public class ExecuteAppCommand : OperationCommand
     {
         return key switch
         {
-            WorkDirectoryParameterKey => ParameterType.DirectoryName,
-            AppFilePathParameterKey => ParameterType.FileName,
-            ArgumentsParameterKey => ParameterType.SpecialString,
-            PasswordParameterKey => ParameterType.Secret,
+            WorkDirectoryParameterKey => ParameterType.DirectoryPath,
+            AppFilePathParameterKey => ParameterType.FilePath,
+            ArgumentsParameterKey => ParameterType.TemplateString,
+            PasswordParameterKey => ParameterType.Password,
             CreateNoWindowParameterKey => ParameterType.Boolean,
             WaitForExitParameterKey => ParameterType.Boolean,
             NotifyErrorParameterKey => ParameterType.Boolean,

@@ -111,9 +111,9 @@ public class ExpandArchiveCommand : OperationCommand
     {
         return key switch
         {
-            DirectoryPathParameterKey => ParameterType.DirectoryName,
+            DirectoryPathParameterKey => ParameterType.DirectoryPath,
             OverwriteParameterKey => ParameterType.Boolean,
-            PasswordParameterKey => ParameterType.Secret,
+            PasswordParameterKey => ParameterType.Password,
             _ => throw ExceptionExtensions.CreateArgumentExceptionForDebug("存在しないパラメーターのキーが指定されました" +
                                                                            $" (キー: {key})。"),
         };

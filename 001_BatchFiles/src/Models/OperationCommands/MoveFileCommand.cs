@@ -101,7 +101,7 @@ public class MoveFileCommand : OperationCommand
     {
         return key switch
         {
-            DirectoryPathParameterKey => ParameterType.DirectoryName,
+            DirectoryPathParameterKey => ParameterType.DirectoryPath,
             OverwriteParameterKey => ParameterType.Boolean,
             _ => throw ExceptionExtensions.CreateArgumentExceptionForDebug("存在しないパラメーターのキーが指定されました" +
                                                                            $" (キー: {key})。"),

@@ -140,7 +140,7 @@ internal static class OperationCommandExtensions
     /// file's directory. Only when that is null (a root) does resolution fall back to the process's
     /// current directory.
     /// </summary>
-    internal static string GetFullPath(string path, FileSystemInfo baseFile)
+    internal static string GetFullPath(this string path, FileSystemInfo baseFile)
     {
         if (Path.IsPathFullyQualified(path))
         {

@@ -169,7 +169,7 @@ public class ReplaceFileNameByRegexCommand : OperationCommand
         return key switch
         {
             FindStringParameterKey => ParameterType.String,
-            ReplaceStringParameterKey => ParameterType.LargeString,
+            ReplaceStringParameterKey => ParameterType.TemplateString,
             OverwriteParameterKey => ParameterType.Boolean,
             _ => throw ExceptionExtensions.CreateArgumentExceptionForDebug($"存在しないパラメーターのキーが指定されました (キー: {key})。")
         };

@@ -1,5 +1,4 @@
 using BatchFiles.OperationCommands;
-using BatchFiles.OperationCommands.Utils;
 using Microsoft.VisualBasic.FileIO;
 using MyLibrary;
 using Path = System.IO.Path;
@@ -144,8 +143,8 @@ public class ReplaceFileNameCommand : OperationCommand
 
     public override ParameterType GetParameterType(string key) => key switch
     {
-        FindStringParameterKey => ParameterType.Text,
-        ReplaceStringParameterKey => ParameterType.TextMultiline,
+        FindStringParameterKey => ParameterType.String,
+        ReplaceStringParameterKey => ParameterType.TemplateString,
         IgnoreCaseParameterKey => ParameterType.Boolean,
         OverwriteParameterKey => ParameterType.Boolean,
         _ => throw ExceptionExtensions.CreateArgumentExceptionForDebug($"存在しないパラメーターのキーが指定されました (キー: {key})。"),

@@ -29,7 +29,7 @@ class UnknownCommand : OperationCommand
     /// <summary>
     /// Every parameter is hidden, whatever the key.
     /// </summary>
-    public override ParameterType GetParameterType(string key) => ParameterType.Hidden;
+    public override ParameterType GetParameterType(string key) => ParameterType.Unknown;
 
     public override string GetParameterName(string key) => "不明";
 

@@ -20,7 +20,28 @@ public static class ControlExtensions
         return d;
     }
 
-    public static (TreeViewItem Item, IndexPath IndexPath)? GetItem(TreeView treeView, Point p)
+    /// <summary>
+    /// Walks up the visual tree to the nearest element of type T, or null. With withoutSelf false,
+    /// d itself can be the result.
+    /// </summary>
+    public static T? FindAncester<T>(this DependencyObject d, bool withoutSelf) where T : DependencyObject
+        => FindAncester<T, T>(d, withoutSelf) as T;
+
+    /// <summary>
+    /// Walks down the visual tree, depth first, to the first element of type T, or null. With
+    /// withoutSelf false, d itself can be the result.
+    /// </summary>
+    public static T? FindDescendant<T>(this DependencyObject d, bool withoutSelf) where T : DependencyObject
+    {
+        if (!withoutSelf && d is T self) return self;
+        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
+        {
+            if (VisualTreeHelper.GetChild(d, i).FindDescendant<T>(false) is T found) return found;
+        }
+        return null;
+    }
+
+    public static (TreeViewItem Item, IndexPath IndexPath)? GetItem(this TreeView treeView, Point p)
     {
         // The first result is a header the point lies above or on; the second is the last realized
         // entry seen, used when the point is below every header.
@@ -68,7 +89,7 @@ public static class ControlExtensions
         return (null, backupItem);
     }
 
-    public static Rect GetItemHeaderBounds(TreeView treeView, TreeViewItem item)
+    public static Rect GetItemHeaderBounds(this TreeView treeView, TreeViewItem item)
     {
         // The header is at the item's top-left corner, with the header part's size, so the child
         // rows are left out. Throws if the template has no PART_Header.
