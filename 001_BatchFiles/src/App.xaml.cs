@@ -54,29 +54,11 @@ namespace BatchFiles
             appSettingsPath = Path.Combine(baseDirectoryPath, AppSettingsFileName);
             batchProjectsDirectoryPath = Path.Combine(baseDirectoryPath, BatchProjectsDirectoryName);
             pluginsDirectoryPath = Path.Combine(baseDirectoryPath, PluginsDirectoryName);
-            // アプリケーション設定の読み込み
-            Models.AppSettings? appSettings = null;
-            try
-            {
-                appSettings = JsonSerializer.Deserialize<Models.AppSettings>(File.ReadAllText(appSettingsPath), jsonSerializerOptions);
-            }
-            catch (Exception exception)
-            {
-                // Missing or unreadable settings are ignored outside debug, and defaults are used
-                // below.
-                if (exception.ForDebug())
-                    throw;
-            }
-            // The default instance is set before plug-ins and projects load, because those steps
-            // may read the settings.
-            Models.AppSettings.SetDefaultInstance(appSettings ?? new Models.AppSettings(true));
-            // バッチプロジェクトの読み込み
-            batchProjects = new SortedObservableCollection<Models.BatchProject> { Comparer = new Models.BatchProjectComparer() };
             // プラグインの読み込み
             try
             {
-                // Plug-ins load before projects, so projects that reference plug-in commands can
-                // resolve them when deserialized.
+                // Plug-ins load before settings and projects, so favourites and projects that
+                // reference plug-in commands can resolve them when deserialized.
                 if (Directory.Exists(pluginsDirectoryPath))
                 {
                     List<OperationCommands.IOperationCommand> operationCommandList = [];
@@ -115,6 +97,24 @@ namespace BatchFiles
                 if (exception.ForDebug())
                     throw;
             }
+            // アプリケーション設定の読み込み
+            Models.AppSettings? appSettings = null;
+            try
+            {
+                appSettings = JsonSerializer.Deserialize<Models.AppSettings>(File.ReadAllText(appSettingsPath), jsonSerializerOptions);
+            }
+            catch (Exception exception)
+            {
+                // Missing or unreadable settings are ignored outside debug, and defaults are used
+                // below.
+                if (exception.ForDebug())
+                    throw;
+            }
+            // The default instance is set before projects load, because that step may read the
+            // settings.
+            Models.AppSettings.SetDefaultInstance(appSettings ?? new Models.AppSettings(true));
+            // バッチプロジェクトの読み込み
+            batchProjects = new SortedObservableCollection<Models.BatchProject> { Comparer = new Models.BatchProjectComparer() };
             // バッチプロジェクトの読み込み
             try
             {

@@ -12,7 +12,7 @@ public class Cipher
     {
         // The exception is created but not thrown, so a key of invalid length is still stored and
         // fails only when Encrypt or Decrypt assigns it to Aes.Key.
-        if (!new AesCng().ValidKeySize(key.Length)) ExceptionExtensions.CreateArgumentExceptionForDebug("キーの長さが不正です。");
+        if (!Aes.Create().ValidKeySize(key.Length)) ExceptionExtensions.CreateArgumentExceptionForDebug("キーの長さが不正です。");
         aesKey = key;
     }
 
@@ -30,7 +30,7 @@ public class Cipher
     /// <returns>Base64文字列の暗号文</returns>
     public string Encrypt(string plainTest)
     {
-        using var aes = new AesCng();
+        using var aes = Aes.Create();
         aes.Key = aesKey;
         var ms = new MemoryStream();
         // IV(Initial Vector)を先頭に付与
@@ -53,7 +53,7 @@ public class Cipher
     /// <returns>平文</returns>
     public string Decrypt(string cryptoText)
     {
-        using var aes = new AesCng();
+        using var aes = Aes.Create();
         aes.Key = aesKey;
         var data = Convert.FromBase64String(cryptoText);
         var iv = new byte[16];

@@ -136,10 +136,10 @@ internal class BatchProjectTask
 					string? filterPatternAsRegex = null;
 					if (filter.Value.FilterPattern.Length > 0)
 					{
-						// Converts a wildcard pattern to an anchored regex: escape everything,
-						// then restore * as .* and ? as a single character; for example "a*.txt"
-						// becomes "^a.*\.txt$".
-						filterPatternAsRegex = string.Format("^{0}$", (object) Regex.Escape(filter.Value.FilterPattern));
+						// Converts the ';'-separated wildcard patterns to an anchored regex: escape
+						// everything, then restore * as .* and ? as a single character; for
+						// example "a*.txt;b" becomes "^(?:a.*\.txt|b)$".
+						filterPatternAsRegex = string.Format("^(?:{0})$", string.Join("|", filter.Value.FilterPattern.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(Regex.Escape)));
 						filterPatternAsRegex = filterPatternAsRegex.Replace("\\*", ".*");
 						filterPatternAsRegex = filterPatternAsRegex.Replace("\\?", ".");
 					}
@@ -293,6 +293,7 @@ internal class BatchProjectTask
 						}
 					}
 					startFileIndex = 0;
+					this.processedFileCount = 0;
 				}
 			}
 			this.status = BatchProjectTaskStatus.RanToCompletion;
@@ -321,6 +322,9 @@ internal class BatchProjectTask
 	  FileFilterType filterType,
 	  string filterPattern)
 	{
+		// Several patterns separated by ';' give the entries that match any of them, each once.
+		if (filterPattern.Contains(';'))
+			return filterPattern.Split(';', StringSplitOptions.RemoveEmptyEntries).SelectMany(pattern => ConvertToSubFiles(directory, filterType, pattern)).DistinctBy(file => file.FullName);
 		switch (filterType)
 		{
 			case FileFilterType.None:

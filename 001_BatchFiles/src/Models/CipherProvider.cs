@@ -5,9 +5,9 @@ namespace BatchFiles.Models;
 internal static class CipherProvider
 {
   /// <summary>
-  /// The key is passed to Cipher literally rather than through this constant.
+  /// 32 bytes in UTF-8, so the cipher uses AES-256.
   /// </summary>
-  private const string Key = "REPLACE_WITH_CIPHER_KEY";
+  private const string Key = "BatchFiles-Password-Cipher-Key32";
 
-  public static Cipher Default { get; } = new Cipher("REPLACE_WITH_CIPHER_KEY");
+  public static Cipher Default { get; } = new Cipher(Key);
 }
