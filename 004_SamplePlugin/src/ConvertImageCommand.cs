@@ -61,7 +61,10 @@ public class ConvertImageCommand : OperationCommand
         { ImageFormat.Wmp, ".wdp" }
     };
 
-    private static Dictionary<ImageFormat, Type> imageEncoderTypes = new()
+    /// <summary>
+    /// Built on each use, so only Execute loads WPF imaging and Test works where it is missing.
+    /// </summary>
+    private static Dictionary<ImageFormat, Type> imageEncoderTypes => new()
     {
         { ImageFormat.Bmp, typeof(System.Windows.Media.Imaging.BmpBitmapEncoder) },
         { ImageFormat.Gif, typeof(System.Windows.Media.Imaging.GifBitmapEncoder) },
