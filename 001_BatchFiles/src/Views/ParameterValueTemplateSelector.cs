@@ -43,7 +43,7 @@ namespace BatchFiles.Views
                         return GetTemplate(FilePathTemplate, nameof(FilePathTemplate));
                     case ParameterType.Password:
                         return GetTemplate(PasswordTemplate, nameof(PasswordTemplate));
-                    // Regex parameters are told apart by their key, and only "Target" and "Filter"
+                    // Operation-defined parameters are told apart by their key, and only "Target" and "Filter"
                     // are accepted; any other key goes to the invalid-type error.
                     case ParameterType.OperationDefined:
                         switch (parameterInfo.Key)
