@@ -113,7 +113,6 @@ namespace BatchFiles
             // The default instance is set before projects load, because that step may read the
             // settings.
             Models.AppSettings.SetDefaultInstance(appSettings ?? new Models.AppSettings(true));
-            // バッチプロジェクトの読み込み
             batchProjects = new SortedObservableCollection<Models.BatchProject> { Comparer = new Models.BatchProjectComparer() };
             // バッチプロジェクトの読み込み
             try

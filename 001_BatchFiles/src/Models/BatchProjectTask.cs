@@ -149,7 +149,7 @@ internal class BatchProjectTask
 						{
 							this.currentFileIndex = new int?(fileIndex);
 							this.currentFile = this.files[fileIndex];
-							// Cleared before each item so a failure on a Self target leaves
+							// Cleared before each item so a failure on a File target leaves
 							// subFiles null, which ResumeNext reads as "resume at the next item".
 							this.subFiles = null;
 							this.currentSubFileIndex = new int?();
@@ -262,7 +262,7 @@ internal class BatchProjectTask
 									try
 									{
 										++this.processedFileCount;
-										// Unlike the Self case, the return value is ignored and
+										// Unlike the File case, the return value is ignored and
 										// the second index is the position within this sub-file
 										// list.
 										this.currentOperation.Command.Execute(this.currentSubFile, this.currentOperation.Parameters, new BatchFiles.OperationCommands.CommandContext(logItem.GetWriter(), (BatchFiles.OperationCommands.IPasswordDecryptor) PasswordDecryptor.Default, this.processedFileCount - 1, sIndex));
@@ -314,7 +314,7 @@ internal class BatchProjectTask
 	}
 
 	/// <summary>
-	/// Uses the file system's own wildcard matching, unlike the regex used for Self targets; an
+	/// Uses the file system's own wildcard matching, unlike the regex used for File targets; an
 	/// empty pattern means no name filter.
 	/// </summary>
 	internal static IEnumerable<FileSystemInfo> ConvertToSubFiles(

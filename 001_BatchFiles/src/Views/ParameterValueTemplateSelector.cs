@@ -43,8 +43,8 @@ namespace BatchFiles.Views
                         return GetTemplate(FilePathTemplate, nameof(FilePathTemplate));
                     case ParameterType.Password:
                         return GetTemplate(PasswordTemplate, nameof(PasswordTemplate));
-                    // Operation-defined parameters are told apart by their key, and only "Target" and "Filter"
-                    // are accepted; any other key goes to the invalid-type error.
+                    // Operation-defined parameters are told apart by their key, and only "Target"
+                    // and "Filter" are accepted; any other key goes to the invalid-type error.
                     case ParameterType.OperationDefined:
                         switch (parameterInfo.Key)
                         {
