@@ -27,7 +27,7 @@ class UnknownCommand : OperationCommand
                                           "プラグインを読み込めなかった場合などに自動で設定します。";
 
     /// <summary>
-    /// Every parameter is hidden, whatever the key.
+    /// Every parameter is of unknown type, whatever the key, so its value is shown read-only.
     /// </summary>
     public override ParameterType GetParameterType(string key) => ParameterType.Unknown;
 
