@@ -33,6 +33,7 @@ namespace BatchFiles
         private const string DefaultBatchProjectsFileName = "プロジェクト";
         private JsonSerializerOptions? jsonSerializerOptions;
         private SortedObservableCollection<Models.BatchProject>? batchProjects;
+        private readonly List<string> unreadBatchProjectFilePaths = [];
         private const string PluginsDirectoryName = "Plugins";
         private string? pluginsDirectoryPath;
         private const string PluginsFilePattern = "*.dll";
@@ -119,13 +120,22 @@ namespace BatchFiles
             {
                 if (Directory.Exists(batchProjectsDirectoryPath))
                 {
-                    // A single unreadable project file throws out of this loop and stops the
-                    // loading of the files after it.
+                    // An unreadable project file is passed over, so the files after it still load,
+                    // and is kept on exit.
                     foreach (string filePath in Directory.GetFiles(batchProjectsDirectoryPath, BatchProjectsFilePattern))
                     {
-                        Models.BatchProject? batchProject = JsonSerializer.Deserialize<Models.BatchProject>(File.ReadAllText(filePath), jsonSerializerOptions);
-                        if (batchProject != null)
-                            batchProjects.Add(batchProject);
+                        try
+                        {
+                            Models.BatchProject? batchProject = JsonSerializer.Deserialize<Models.BatchProject>(File.ReadAllText(filePath), jsonSerializerOptions);
+                            if (batchProject != null)
+                                batchProjects.Add(batchProject);
+                        }
+                        catch (Exception exception)
+                        {
+                            unreadBatchProjectFilePaths.Add(filePath);
+                            if (exception.ForDebug())
+                                throw;
+                        }
                     }
                 }
             }
@@ -166,8 +176,8 @@ namespace BatchFiles
                     else
                     {
                         // Old files are deleted first, so renamed or removed projects leave no
-                        // stale files behind.
-                        foreach (string filePath in Directory.GetFiles(batchProjectsDirectoryPath, BatchProjectsFilePattern))
+                        // stale files behind; files that did not load are kept.
+                        foreach (string filePath in Directory.GetFiles(batchProjectsDirectoryPath, BatchProjectsFilePattern).Except(unreadBatchProjectFilePaths))
                             File.Delete(filePath);
                     }
                     char[] invalidFileNameChars = Path.GetInvalidFileNameChars();

@@ -191,6 +191,14 @@ public sealed class EngineTests : IDisposable
         Assert.Equal("old", File.ReadAllText(this.PathOf("out/a.txt")));
         Assert.True(File.Exists(this.PathOf("out/b.txt")));
         await Assert.ThrowsAsync<InvalidOperationException>(() => task.ResumeNextAsync(CancellationToken.None));
+
+        // A folder whose children cannot be listed fails as one item, so the run resumes at the next.
+        this.CreateFile("d/c.txt");
+        var children = new OperationTarget(OperationTargetType.ChildFiles, TargetFileSortProperty.None, ListSortDirection.Ascending);
+        task = CreateTask([new DirectoryInfo(this.PathOf("gone")), new DirectoryInfo(this.PathOf("d"))], CreateOperation<ReplaceFileNameCommand>(("FindString", "c"), ("ReplaceString", "e"), ("Target", children)));
+        await Assert.ThrowsAsync<DirectoryNotFoundException>(() => task.StartAsync(CancellationToken.None));
+        await task.ResumeNextAsync(CancellationToken.None);
+        Assert.Equal(["e.txt"], this.Names("d"));
     }
 
     [Fact]

@@ -220,24 +220,27 @@ internal class BatchProjectTask
 								}
 								else
 								{
+									// The list is built apart and kept only once it is complete, so a
+									// failure while listing leaves subFiles null and resumes at the next item.
+									List<FileSystemInfo> subFiles;
 									switch (target.Value.Type)
 									{
 										case OperationTargetType.ChildFiles:
-											this.subFiles = new List<FileSystemInfo>();
+											subFiles = new List<FileSystemInfo>();
 											if (this.currentFile is DirectoryInfo)
 											{
 												// A non-directory item yields an empty list, so the
 												// operation silently does nothing for it.
-												this.subFiles.AddRange(BatchProjectTask.ConvertToSubFiles((DirectoryInfo) this.currentFile, filter.Value.FilterType, filter.Value.FilterPattern));
+												subFiles.AddRange(BatchProjectTask.ConvertToSubFiles((DirectoryInfo) this.currentFile, filter.Value.FilterType, filter.Value.FilterPattern));
 												break;
 											}
 											break;
 										case OperationTargetType.GrandchildFiles:
-											this.subFiles = new List<FileSystemInfo>();
+											subFiles = new List<FileSystemInfo>();
 											if (this.currentFile is DirectoryInfo)
 											{
 												foreach (DirectoryInfo directory in ((DirectoryInfo) this.currentFile).GetDirectories())
-													this.subFiles.AddRange(BatchProjectTask.ConvertToSubFiles(directory, filter.Value.FilterType, filter.Value.FilterPattern));
+													subFiles.AddRange(BatchProjectTask.ConvertToSubFiles(directory, filter.Value.FilterType, filter.Value.FilterPattern));
 												break;
 											}
 											break;
@@ -250,8 +253,9 @@ internal class BatchProjectTask
 									{
 										FileComparer comparer = new FileComparer();
 										comparer.Options = new FileSortOptions(target.Value.SortProperty, target.Value.SortDirection);
-										this.subFiles.Sort((IComparer<FileSystemInfo>) comparer);
+										subFiles.Sort((IComparer<FileSystemInfo>) comparer);
 									}
+									this.subFiles = subFiles;
 								}
 								for (int sIndex = startSubFileIndex; sIndex < this.subFiles.Count; ++sIndex)
 								{

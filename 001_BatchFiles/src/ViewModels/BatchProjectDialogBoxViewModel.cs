@@ -185,10 +185,11 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
     /// テストファイルに対するテスト結果を更新する。
     /// </summary>
     private async Task UpdateTestResultAsync() {
-        // Only one update runs at a time; requests that come in while one is running are dropped.
-        // Because the check comes before the delay, changes made during the delay are still picked
-        // up by that run.
+        // Only one update runs at a time; a request that comes in while one is running is kept
+        // and run again when it ends. Because the check comes before the delay, changes made
+        // during the delay are still picked up by that run.
         if (Interlocked.CompareExchange(ref updatingTestResult, true, false)) {
+            updateTestResultRequested = true;
             return;
         }
 
@@ -204,16 +205,23 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
                 return;
             }
 
-            for (var index = 0; index < TestFiles.Items.Count; index++) {
+            // A copy of the list is tested, so files added or removed meanwhile shift no index; the
+            // change requests another run.
+            var testFiles = TestFiles.Items.ToArray();
+            for (var index = 0; index < testFiles.Length; index++) {
                 try {
                     // A test that fails on one file keeps its old result and does not stop the
                     // other files. The file index is passed twice in the context.
-                    TestFiles.Items[index].TestResult = operationCommand.Command.Test(TestFiles.Items[index].Model.FileSystemInfo, operationCommand.Model.Parameters, new CommandContext(PasswordDecryptor.Default, index, index));
+                    testFiles[index].TestResult = operationCommand.Command.Test(testFiles[index].Model.FileSystemInfo, operationCommand.Model.Parameters, new CommandContext(PasswordDecryptor.Default, index, index));
                 } catch (Exception ex) when (!ex.ForDebug()) {
                 }
             }
         } finally {
             _ = Interlocked.Exchange(ref updatingTestResult, false);
+            if (updateTestResultRequested) {
+                updateTestResultRequested = false;
+                RequestUpdateTestResult();
+            }
         }
     }
 
@@ -221,6 +229,11 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
     /// 更新中かどうか。
     /// </summary>
     private bool updatingTestResult;
+
+    /// <summary>
+    /// 更新中に更新を要求されたかどうか。
+    /// </summary>
+    private bool updateTestResultRequested;
 
     /// <summary>
     /// <see cref="BatchProjectViewModel.CurrentOperationChanged"/> が発生時に実行する処理。

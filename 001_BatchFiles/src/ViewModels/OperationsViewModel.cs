@@ -170,7 +170,7 @@ namespace BatchFiles.ViewModels
 				}
 			}, parameter => {
 				var dataObject = AppSettings.Default.Clipboard;
-				return dataObject != null && dataObject.GetDataPresent(typeof(DragDropEffects)) && dataObject.GetDataPresent(typeof(System.Collections.Generic.List<Operation>));
+				return this.batchProject != null && dataObject != null && dataObject.GetDataPresent(typeof(DragDropEffects)) && dataObject.GetDataPresent(typeof(System.Collections.Generic.List<Operation>));
 			});
 
 			DuplicateCommand = new DelegateCommand(parameter => {

@@ -17,6 +17,7 @@ internal class TaskLogDialogBoxViewModel : DialogBoxViewModel
     private List<ITaskLogItem> logItems = [];
     private ReadOnlyCollection<ITaskLogItem> filteredLogItems = (new List<ITaskLogItem>()).AsReadOnly();
     private string logFilterString = string.Empty;
+    private Task filterTask = Task.CompletedTask;
 
     public TaskLogDialogBoxViewModel()
     {
@@ -74,8 +75,8 @@ internal class TaskLogDialogBoxViewModel : DialogBoxViewModel
             if (value != logFilter)
             {
                 logFilter = value;
-                // Filtering runs on a pool thread and is not awaited; overlapping runs can finish
-                // in any order, and the last to finish wins.
+                // Filtering runs on a pool thread and is not awaited; runs follow one another, so
+                // the newest filter finishes last and its result is the one shown.
                 _ = FilterAsync();
                 NotifyPropertyChanged();
             }
@@ -129,10 +130,11 @@ internal class TaskLogDialogBoxViewModel : DialogBoxViewModel
     private async Task FilterAsync()
     {
         // Filter runs off the UI thread, so it must only read fields and set FilteredLogItems.
-        await Task.Run(() =>
+        // Each run starts after the one before it ends.
+        await (filterTask = filterTask.ContinueWith(_ =>
         {
             Filter();
-        });
+        }, TaskScheduler.Default));
     }
 
     /// <summary>

@@ -101,7 +101,7 @@ public class ExecuteAppCommand : OperationCommand
 
         // Process.Start can return null without throwing, for example when an existing process is
         // reused, so that case is treated as a launch failure.
-        var process = Process.Start(startInfo);
+        using var process = Process.Start(startInfo);
         if (process is null)
             throw new InvalidDataException("アプリケーションが起動しません。");
         else if (waitForExit.Value)

@@ -273,7 +273,9 @@ internal static class OperationCommandExtensions
                     return string.Empty;
                 }
 
-                return specifier == ChildFileNameSpecifier ? children[0].Name : Path.GetFileNameWithoutExtension(children[0].FullName);
+                var name = specifier == ChildFileNameSpecifier ? children[0].Name : Path.GetFileNameWithoutExtension(children[0].FullName);
+                // Escaped as in Replace, so a "$" in the name stays literal in the regex rename.
+                return needsRegexEscape ? name.Replace("$", "$$") : name;
             });
         }
 

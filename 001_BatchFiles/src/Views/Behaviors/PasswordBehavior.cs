@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using BatchFiles.Models;
@@ -16,9 +16,9 @@ internal static class PasswordBehavior {
         DependencyProperty.RegisterAttached("BindablePassword", typeof(string), typeof(PasswordBehavior), new PropertyMetadata(CipherProvider.Default.Encrypt(string.Empty), OnBindablePasswordChanged));
 
     /// <summary>
-    /// このビヘイビアを割り当てた <see cref="PasswordBox"/> のリスト。
+    /// このビヘイビアを割り当てた <see cref="PasswordBox"/> の一覧 (弱参照)。
     /// </summary>
-    private static List<PasswordBox> attachingTargets = [];
+    private static readonly ConditionalWeakTable<PasswordBox, object?> attachingTargets = new();
 
     /// <summary>
     /// パスワード保護されたデータの値を取得する。
@@ -48,11 +48,11 @@ internal static class PasswordBehavior {
             return;
         }
 
-        // The list makes sure the PasswordChanged handler is added once per box; without it, each
-        // value change would add another handler. Boxes are never removed from the list, so they
-        // stay referenced.
-        if (!attachingTargets.Contains(passwordBox)) {
-            attachingTargets.Add(passwordBox);
+        // The table makes sure the PasswordChanged handler is added once per box; without it, each
+        // value change would add another handler. It holds the boxes weakly, so a closed dialog's
+        // boxes can be collected.
+        if (!attachingTargets.TryGetValue(passwordBox, out _)) {
+            attachingTargets.Add(passwordBox, null);
             passwordBox.PasswordChanged += PasswordBox_PasswordChanged;
         }
 
