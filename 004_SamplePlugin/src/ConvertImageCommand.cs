@@ -118,8 +118,9 @@ public class ConvertImageCommand : OperationCommand
         switch (encoder)
         {
             case JpegBitmapEncoder jpegEncoder:
-                // JPEG takes the 0 to 100 value directly. Other formats ignore the quality level.
-                jpegEncoder.QualityLevel = qualityLevel;
+                // JPEG takes 1 to 100, so 0, the lowest quality, is given as 1. Other formats ignore
+                // the quality level.
+                jpegEncoder.QualityLevel = Math.Max(qualityLevel, 1);
                 break;
             case WmpBitmapEncoder wmpEncoder:
                 // HD Photo takes quality as 0 to 1, so the 0 to 100 value is divided. For example,
@@ -146,14 +147,16 @@ public class ConvertImageCommand : OperationCommand
         {
             case ScalingMode.None:
                 {
-                    using (var originalImageStream = new FileStream(originalFile.FullName, FileMode.Open))
+                    using (var originalImageStream = new FileStream(originalFile.FullName, FileMode.Open, FileAccess.Read))
                     {
+                        // The image is decoded before the new file is made, so a file that is no
+                        // image leaves none behind.
+                        encoder.Frames.Add(BitmapFrame.Create(originalImageStream));
                         // CreateNew throws if the target file already exists, so an existing file
                         // is never overwritten. This includes converting to the same extension in
                         // the same folder.
                         using (var newImageStream = new FileStream(newFilePath, FileMode.CreateNew))
                         {
-                            encoder.Frames.Add(BitmapFrame.Create(originalImageStream));
                             encoder.Save(newImageStream);
                         }
                     }
@@ -161,20 +164,20 @@ public class ConvertImageCommand : OperationCommand
                 }
             default:
                 {
-                    using (var originalImageStream = new FileStream(originalFile.FullName, FileMode.Open))
+                    using (var originalImageStream = new FileStream(originalFile.FullName, FileMode.Open, FileAccess.Read))
                     {
+                        // The pixel size is read only after EndInit, so GetNewImageSize runs
+                        // after the image has been decoded from the open stream.
+                        var original = new BitmapImage();
+                        original.BeginInit();
+                        original.StreamSource = originalImageStream;
+                        original.EndInit();
+                        var (noNeedToScaling, width, height) = GetNewImageSize(width: original.PixelWidth, height: original.PixelHeight, scalingMode: scalingMode.Value, scalingWidth: scalingWidth1, scalingHeight: scalingHeight1, keepRatio: keepRatio.Value);
+                        // When no scaling is needed, the decoded image is encoded as is, and
+                        // no render pass is made.
+                        encoder.Frames.Add(BitmapFrame.Create(noNeedToScaling ? original : ScaleImage(image: original, width: width, height: height, scalingAlgorythm: scalingAlgorythm.Value)));
                         using (var newImageStream = new FileStream(newFilePath, FileMode.CreateNew))
                         {
-                            // The pixel size is read only after EndInit, so GetNewImageSize runs
-                            // after the image has been decoded from the open stream.
-                            var original = new BitmapImage();
-                            original.BeginInit();
-                            original.StreamSource = originalImageStream;
-                            original.EndInit();
-                            var (noNeedToScaling, width, height) = GetNewImageSize(width: original.PixelWidth, height: original.PixelHeight, scalingMode: scalingMode.Value, scalingWidth: scalingWidth1, scalingHeight: scalingHeight1, keepRatio: keepRatio.Value);
-                            // When no scaling is needed, the decoded image is encoded as is, and
-                            // no render pass is made.
-                            encoder.Frames.Add(BitmapFrame.Create(noNeedToScaling ? original : ScaleImage(image: original, width: width, height: height, scalingAlgorythm: scalingAlgorythm.Value)));
                             encoder.Save(newImageStream);
                         }
                     }
