@@ -30,9 +30,9 @@ public static class RectExtensions
         if (!container.Contains(r))
         {
             double offsetX = 0, offsetY = 0;
-            // On an axis where r is not strictly smaller than the container, r is left in place,
-            // because it cannot fit on that axis.
-            if (r.Width < container.Width)
+            // On an axis where r is larger than the container, r is left in place, because it
+            // cannot fit on that axis.
+            if (r.Width <= container.Width)
             {
                 if (r.Left < container.Left)
                 {
@@ -45,7 +45,7 @@ public static class RectExtensions
                     offsetX = container.Right - r.Right;
                 }
             }
-            if (r.Height < container.Height)
+            if (r.Height <= container.Height)
             {
                 if (r.Top < container.Top)
                 {

@@ -26,13 +26,13 @@ public class SortedObservableCollection<T> : ObservableCollection<T>
     {
     }
 
-    public SortedObservableCollection(IEnumerable<T> collection, IComparer<T> comparer) : this(collection) => this.comparer = comparer;
+    public SortedObservableCollection(IEnumerable<T> collection, IComparer<T> comparer) : this(collection) => Comparer = comparer;
 
     public SortedObservableCollection(List<T> list) : base(list)
     {
     }
 
-    public SortedObservableCollection(List<T> list, IComparer<T> comparer) : this(list) => this.comparer = comparer;
+    public SortedObservableCollection(List<T> list, IComparer<T> comparer) : this(list) => Comparer = comparer;
 
     public IComparer<T>? Comparer
     {

@@ -57,6 +57,9 @@ public sealed class MainWindowViewModelTests : IDisposable
         Assert.Equal(["a", "b", "c"], Names(viewModel.Items, item => item.Name));
         Assert.Equal("c", Assert.Single(viewModel.Items.SelectedItems).Name);
         Assert.Empty(answers);
+
+        // Projects handed over together with the comparer are sorted at once.
+        Assert.Equal(["a", "b"], Names(new SortedObservableCollection<BatchProject>(new List<BatchProject> { new() { Name = "b" }, new() { Name = "a" } }, new BatchProjectComparer()), project => project.Name!));
     }
 
     private TargetFilesViewModel CreateTargetFiles(params string[] names)

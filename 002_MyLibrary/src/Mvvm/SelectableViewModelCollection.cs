@@ -157,6 +157,15 @@ public class SelectableViewModelCollection<
                 }
 
                 break;
+            case NotifyCollectionChangedAction.Move:
+                // A selected item that moves changes the order of the selection.
+                if (Items[args.NewStartingIndex].IsSelected)
+                {
+                    selectedItems = null;
+                    RaiseSelectedItemsChanged();
+                }
+
+                break;
             case NotifyCollectionChangedAction.Reset:
                 selectedItems = null;
                 RaiseSelectedItemsChanged();

@@ -79,6 +79,10 @@ public static class ControlExtensions
             if (p.Y <= headerBounds.Bottom)
                 return ((item, [.. indexPath, i]), null);
 
+            // The children of a collapsed item are hidden, so they are not searched.
+            if (!item.IsExpanded)
+                continue;
+
             var (ret1, ret2) = GetItemCore(treeView, item, p, [.. indexPath, i]);
             if (ret1 is not null)
                 return (ret1.Value, null);

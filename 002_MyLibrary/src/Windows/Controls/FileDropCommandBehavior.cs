@@ -17,20 +17,20 @@ public static class FileDropCommandBehavior
         obj.SetValue(FileDropCommandProperty, value);
 
     /// <summary>
-    /// Handlers are static, so setting a second command does not add them twice. The += and -= pair
-    /// keeps one subscription per control; only Control targets are supported.
+    /// Handlers are added when a command is first set and removed when it is cleared, so setting a
+    /// second command does not add them twice; only Control targets are supported.
     /// </summary>
     private static void OnFileDropCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         if (d is not Control control)
             return;
 
-        if (e.NewValue is ICommand)
+        if (e.NewValue is ICommand && e.OldValue is not ICommand)
         {
             control.PreviewDragOver += Control_PreviewDragOver;
             control.PreviewDrop += Control_PreviewDrop;
         }
-        else
+        else if (e.NewValue is not ICommand)
         {
             control.PreviewDragOver -= Control_PreviewDragOver;
             control.PreviewDrop -= Control_PreviewDrop;

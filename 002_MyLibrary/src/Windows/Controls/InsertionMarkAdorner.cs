@@ -38,6 +38,7 @@ public class InsertionMarkAdorner : Adorner
             StrokeThickness = 1,
         };
         visualChildren.Add(path);
+        AddVisualChild(path);
     }
 
     protected override int VisualChildrenCount => visualChildren.Count;

@@ -35,8 +35,8 @@ public static class ListViewItemDragDropBehavior
 		// no effect.
 		if (d is not ListView listView || listView.View is not GridView) return;
 
-		// A null command detaches the handlers.
-		if (e.NewValue is ICommand)
+		// A null command detaches the handlers; another command keeps the ones attached.
+		if (e.NewValue is ICommand && e.OldValue is not ICommand)
 		{
 			listView.PreviewMouseLeftButtonDown += ListView_PreviewMouseLeftButtonDown;
 			listView.PreviewMouseMove += ListView_PreviewMouseMove;
@@ -46,7 +46,7 @@ public static class ListViewItemDragDropBehavior
 			listView.PreviewDragOver += ListView_PreviewDragOver;
 			listView.PreviewDrop += ListView_PreviewDrop;
 		}
-		else
+		else if (e.NewValue is not ICommand)
 		{
 			listView.PreviewMouseLeftButtonDown -= ListView_PreviewMouseLeftButtonDown;
 			listView.PreviewMouseMove -= ListView_PreviewMouseMove;
@@ -78,6 +78,12 @@ public static class ListViewItemDragDropBehavior
 	private static void ListView_PreviewMouseMove(object sender, MouseEventArgs e)
 	{
 		if (dragInfo is null) return;
+		// A button released where this list did not see it ends the press without a drag.
+		if (e.LeftButton != MouseButtonState.Pressed)
+		{
+			dragInfo = null;
+			return;
+		}
 
 		var diff = e.GetPosition(null) - dragInfo.Start;
 
@@ -105,7 +111,8 @@ public static class ListViewItemDragDropBehavior
 
 	private static void ListView_PreviewDragEnter(object sender, DragEventArgs e)
 	{
-		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null) return;
+		// Only the list the drag started in takes part; indices and command are that list's.
+		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null || sender != dragInfo.ListView) return;
 
 		dragInfo.IsDroppable = true;
 		dragInfo.AddAdorner(dragInfo.ItemAdorner);
@@ -113,7 +120,7 @@ public static class ListViewItemDragDropBehavior
 
 	private static void ListView_PreviewDragLeave(object sender, DragEventArgs e)
 	{
-		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null) return;
+		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null || sender != dragInfo.ListView) return;
 
 		dragInfo.IsDroppable = false;
 		dragInfo.ClearAdorner();
@@ -121,7 +128,7 @@ public static class ListViewItemDragDropBehavior
 
 	private static void ListView_PreviewDragOver(object sender, DragEventArgs e)
 	{
-		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null) return;
+		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null || sender != dragInfo.ListView) return;
 
 		Point p;
 		ListViewItem listViewItem;
@@ -208,7 +215,7 @@ public static class ListViewItemDragDropBehavior
 
 	private static void ListView_PreviewDrop(object sender, DragEventArgs e)
 	{
-		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null) return;
+		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null || sender != dragInfo.ListView) return;
 
 		// The drop is marked handled before the IsDroppable check, so a rejected drop does not
 		// reach other handlers either.

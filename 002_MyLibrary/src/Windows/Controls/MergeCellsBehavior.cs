@@ -376,6 +376,21 @@ public class MergeCellsBehavior
             return;
         }
 
+        // A grid unloaded while merging is tracked again, unless merging was switched off
+        // meanwhile.
+        if (!attachingTargets.ContainsKey(dataGrid))
+        {
+            if (!GetAutoMergeCells(dataGrid))
+            {
+                dataGrid.Loaded -= DataGrid_Loaded;
+                return;
+            }
+
+            attachingTargets[dataGrid] = [];
+            dataGrid.Unloaded += DataGrid_Unloaded;
+            dataGrid.ItemContainerGenerator.ItemsChanged += ItemContainerGenerator_ItemsChanged;
+        }
+
         UpdateAdorners(dataGrid);
     }
 
@@ -393,9 +408,9 @@ public class MergeCellsBehavior
 
         if (attachingTargets.ContainsKey(dataGrid))
         {
-            // Unloading drops the grid from tracking without removing its adorners, so merging
-            // does not resume on a later reload unless the property is set again.
-            dataGrid.Loaded -= DataGrid_Loaded;
+            // Unloading removes the adorners and drops the grid from tracking; the Loaded handler
+            // stays, so merging resumes on a later reload.
+            ClearAdorners(dataGrid);
             dataGrid.Unloaded -= DataGrid_Unloaded;
             dataGrid.ItemContainerGenerator.ItemsChanged -= ItemContainerGenerator_ItemsChanged;
 

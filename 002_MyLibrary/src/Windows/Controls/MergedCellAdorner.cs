@@ -74,6 +74,10 @@ internal class MergedCellAdorner : Adorner
         border.Child = grid;
 
         visualChildren.Add(border);
+        AddVisualChild(border);
+        // The whole overlay, background and border included, lets mouse input through to the
+        // cells and their enter and leave handlers.
+        IsHitTestVisible = false;
 
         static TextBlock CreateClone(TextBlock textBlock)
         {

@@ -31,6 +31,7 @@ public class PlaceholderAdorner : Adorner
         var textBlock = new TextBlock();
         textBlock.Foreground = Brushes.Gray;
         visualChildren.Add(textBlock);
+        AddVisualChild(textBlock);
     }
 
     /// <summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Media;
 
 /// <summary>
 /// プレースホルダーテキストを表示する動作ビヘイビアです。
@@ -125,6 +126,7 @@ public static class PlaceholderBehavior
             if (layer is not null)
             {
                 layer.Add(attachingTargets[textBox]);
+                attachingTargets[textBox].Visibility = Visibility.Visible;
                 // Clipping keeps the hint inside the text box when the text is longer than the
                 // box.
                 attachingTargets[textBox].IsClipEnabled = true;
@@ -147,8 +149,8 @@ public static class PlaceholderBehavior
     /// <param name="textBox"><see cref="PlaceholderAdorner"/> を削除する <see cref="TextBox"/> です。</param>
     private static void RemoveAdorner(TextBox textBox)
     {
-        var layer = AdornerLayer.GetAdornerLayer(textBox);
-        if (layer is not null)
+        // The layer is the adorner's own parent, which an unloaded text box may no longer reach.
+        if (VisualTreeHelper.GetParent(attachingTargets[textBox]) is AdornerLayer layer)
         {
             layer.Remove(attachingTargets[textBox]);
         }
@@ -181,12 +183,9 @@ public static class PlaceholderBehavior
             return;
         }
 
-        // After unloading, the adorner is dropped from tracking without being removed from its
-        // layer, and the placeholder must be set again to restore the behaviour.
-        textBox.Loaded -= TextBox_Loaded;
-        textBox.Unloaded -= TextBox_Unloaded;
-        textBox.TextChanged -= TextBox_TextChanged;
-        attachingTargets.Remove(textBox);
+        // The adorner leaves its layer but stays tracked with its handlers, so TextBox_Loaded
+        // shows it again when the text box is loaded again.
+        RemoveAdorner(textBox);
     }
 
     /// <summary>

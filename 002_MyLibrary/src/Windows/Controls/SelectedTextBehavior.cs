@@ -107,6 +107,29 @@ public static class SelectedTextBehavior
             textBox.Unloaded -= TextBox_Unloaded;
             textBox.SelectionChanged -= TextBox_SelectionChanged;
             attachingTargets.Remove(textBox);
+            // Loaded again, the text box takes up its selection again.
+            textBox.Loaded += TextBox_Loaded;
+        }
+    }
+
+    /// <summary>
+    /// アンロードされた <see cref="TextBox"/> が再び読み込まれた時に実行される処理です。
+    /// </summary>
+    /// <param name="sender"><see cref="TextBox"/> オブジェクトです。</param>
+    /// <param name="e">RoutedEventArgs オブジェクトです。</param>
+    private static void TextBox_Loaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is not TextBox textBox)
+        {
+            return;
+        }
+
+        textBox.Loaded -= TextBox_Loaded;
+        if (!attachingTargets.Contains(textBox))
+        {
+            attachingTargets.Add(textBox);
+            textBox.Unloaded += TextBox_Unloaded;
+            textBox.SelectionChanged += TextBox_SelectionChanged;
         }
     }
 

@@ -89,10 +89,9 @@ namespace MyLibrary.Windows.Controls
 			if (!(d is TreeView treeView))
 				return;
 
-			if (e.NewValue is ICommand)
+			// Another command keeps the handlers attached, so each event is handled once.
+			if (e.NewValue is ICommand && e.OldValue is not ICommand)
 			{
-				// Repeated assignment of a command adds the handlers again, so each event would
-				// then be handled more than once.
 				treeView.PreviewMouseLeftButtonDown += TreeView_PreviewMouseLeftButtonDown;
 				treeView.PreviewMouseMove += TreeView_PreviewMouseMove;
 				treeView.PreviewMouseLeftButtonUp += TreeView_PreviewMouseLeftButtonUp;
@@ -101,7 +100,7 @@ namespace MyLibrary.Windows.Controls
 				treeView.PreviewDragOver += TreeView_PreviewDragOver;
 				treeView.PreviewDrop += TreeView_PreviewDrop;
 			}
-			else
+			else if (e.NewValue is not ICommand)
 			{
 				treeView.PreviewMouseLeftButtonDown -= TreeView_PreviewMouseLeftButtonDown;
 				treeView.PreviewMouseMove -= TreeView_PreviewMouseMove;
@@ -145,6 +144,12 @@ namespace MyLibrary.Windows.Controls
 		{
 			if (dragInfo == null)
 				return;
+			// A button released where this tree did not see it ends the press without a drag.
+			if (e.LeftButton != MouseButtonState.Pressed)
+			{
+				dragInfo = null;
+				return;
+			}
 
 			// The drag only starts once the pointer moves past the system drag distance, so a
 			// plain click still selects the item.
@@ -177,10 +182,10 @@ namespace MyLibrary.Windows.Controls
 
 		private static void TreeView_PreviewDragEnter(object sender, DragEventArgs e)
 		{
-			// Only drags carrying a TreeViewItem and started in this behaviour are handled.
+			// Only drags carrying a TreeViewItem and started in this tree are handled.
 			if (!e.Data.GetDataPresent(typeof(TreeViewItem)))
 				return;
-			if (dragInfo == null)
+			if (dragInfo == null || sender != dragInfo.TreeView)
 				return;
 
 			// Adorner
@@ -192,7 +197,7 @@ namespace MyLibrary.Windows.Controls
 		{
 			if (!e.Data.GetDataPresent(typeof(TreeViewItem)))
 				return;
-			if (dragInfo == null)
+			if (dragInfo == null || sender != dragInfo.TreeView)
 				return;
 
 			// Adorner
@@ -204,7 +209,7 @@ namespace MyLibrary.Windows.Controls
 		{
 			if (!e.Data.GetDataPresent(typeof(TreeViewItem)))
 				return;
-			if (dragInfo == null)
+			if (dragInfo == null || sender != dragInfo.TreeView)
 				return;
 			if (!dragInfo.DragStart.HasValue)
 				throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("ドラッグ開始時の位置を取得できません。");
@@ -273,7 +278,7 @@ namespace MyLibrary.Windows.Controls
 		{
 			if (!e.Data.GetDataPresent(typeof(TreeViewItem)))
 				return;
-			if (dragInfo == null)
+			if (dragInfo == null || sender != dragInfo.TreeView)
 				return;
 
 			// Marked handled before the droppable check so the TreeView does no default drop

@@ -36,6 +36,7 @@ namespace MyLibrary.Windows.Controls
 				rect.Height = header.DesiredSize.Height;
 
 			this.visualChildren.Add(rect);
+			AddVisualChild(rect);
 		}
 
 		#region override
