@@ -168,6 +168,21 @@ public static class PlaceholderBehavior
             return;
         }
 
+        // A text box loaded again after unloading is tracked again, unless its placeholder was
+        // cleared meanwhile.
+        if (!attachingTargets.ContainsKey(textBox))
+        {
+            if (GetPlaceholder(textBox) is not { Length: > 0 } placeholder)
+            {
+                textBox.Loaded -= TextBox_Loaded;
+                return;
+            }
+
+            attachingTargets[textBox] = new(textBox, placeholder);
+            textBox.Unloaded += TextBox_Unloaded;
+            textBox.TextChanged += TextBox_TextChanged;
+        }
+
         UpdateAdorner(textBox);
     }
 
@@ -183,9 +198,12 @@ public static class PlaceholderBehavior
             return;
         }
 
-        // The adorner leaves its layer but stays tracked with its handlers, so TextBox_Loaded
-        // shows it again when the text box is loaded again.
+        // The adorner leaves its layer and the text box leaves tracking; the Loaded handler stays,
+        // so the hint comes back when the text box is loaded again.
         RemoveAdorner(textBox);
+        textBox.Unloaded -= TextBox_Unloaded;
+        textBox.TextChanged -= TextBox_TextChanged;
+        attachingTargets.Remove(textBox);
     }
 
     /// <summary>
