@@ -221,7 +221,8 @@ internal class BatchProjectTask
 								else
 								{
 									// The list is built apart and kept only once it is complete, so a
-									// failure while listing leaves subFiles null and resumes at the next item.
+									// failure while listing leaves subFiles null and resumes at the next
+									// item.
 									List<FileSystemInfo> subFiles;
 									switch (target.Value.Type)
 									{

@@ -126,6 +126,7 @@ public static class PlaceholderBehavior
             if (layer is not null)
             {
                 layer.Add(attachingTargets[textBox]);
+                // An adorner hidden before it was first added is shown now.
                 attachingTargets[textBox].Visibility = Visibility.Visible;
                 // Clipping keeps the hint inside the text box when the text is longer than the
                 // box.
