@@ -66,26 +66,26 @@ public class ConvertImageCommand : OperationCommand
     /// </summary>
     private static Dictionary<ImageFormat, Type> imageEncoderTypes => new()
     {
-        { ImageFormat.Bmp, typeof(System.Windows.Media.Imaging.BmpBitmapEncoder) },
-        { ImageFormat.Gif, typeof(System.Windows.Media.Imaging.GifBitmapEncoder) },
-        { ImageFormat.Jpeg, typeof(System.Windows.Media.Imaging.JpegBitmapEncoder) },
-        { ImageFormat.Png, typeof(System.Windows.Media.Imaging.PngBitmapEncoder) },
-        { ImageFormat.Tiff, typeof(System.Windows.Media.Imaging.TiffBitmapEncoder) },
-        { ImageFormat.Wmp, typeof(System.Windows.Media.Imaging.WmpBitmapEncoder) }
+        { ImageFormat.Bmp, typeof(BmpBitmapEncoder) },
+        { ImageFormat.Gif, typeof(GifBitmapEncoder) },
+        { ImageFormat.Jpeg, typeof(JpegBitmapEncoder) },
+        { ImageFormat.Png, typeof(PngBitmapEncoder) },
+        { ImageFormat.Tiff, typeof(TiffBitmapEncoder) },
+        { ImageFormat.Wmp, typeof(WmpBitmapEncoder) }
     };
 
     public override FileSystemInfo? Execute(FileSystemInfo file, Dictionary<string, object?> parameters, CommandContext context)
     {
-        ImageFormat? imageFormat = parameters.TryGetValue(ImageFormatParameterKey, out var value1) ? value1 as ImageFormat? : null;
-        string? qualityLevelString = parameters.TryGetValue(QualityLevelParameterKey, out var value2) ? value2 as string : null;
-        string? directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var value3) ? value3 as string : null;
-        bool? deleteOriginalFile = parameters.TryGetValue(DeleteOriginalFileParameterKey, out var value6) ? value6 as bool? : null;
-        bool? sendToRecycleBin = parameters.TryGetValue(SendToRecycleBinParameterKey, out var value7) ? value7 as bool? : null;
-        ScalingMode? scalingMode = parameters.TryGetValue(ScalingModeParameterKey, out var value8) ? value8 as ScalingMode? : null;
-        string? scalingWidthString = parameters.TryGetValue(ScalingWidthParameterKey, out var value9) ? value9 as string : null;
-        string? scalingHeightString = parameters.TryGetValue(ScalingHeightParameterKey, out var value10) ? value10 as string : null;
-        bool? keepRatio = parameters.TryGetValue(KeepRatioParameterKey, out var value11) ? value11 as bool? : null;
-        ScalingAlgorythm? scalingAlgorythm = parameters.TryGetValue(ScalingAlgorythmParameterKey, out var value12) ? value12 as ScalingAlgorythm? : null;
+        ImageFormat? imageFormat = parameters.TryGetValue(ImageFormatParameterKey, out var imageFormatValue) ? imageFormatValue as ImageFormat? : null;
+        string? qualityLevelString = parameters.TryGetValue(QualityLevelParameterKey, out var qualityLevelValue) ? qualityLevelValue as string : null;
+        string? directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var directoryPathValue) ? directoryPathValue as string : null;
+        bool? deleteOriginalFile = parameters.TryGetValue(DeleteOriginalFileParameterKey, out var deleteOriginalFileValue) ? deleteOriginalFileValue as bool? : null;
+        bool? sendToRecycleBin = parameters.TryGetValue(SendToRecycleBinParameterKey, out var sendToRecycleBinValue) ? sendToRecycleBinValue as bool? : null;
+        ScalingMode? scalingMode = parameters.TryGetValue(ScalingModeParameterKey, out var scalingModeValue) ? scalingModeValue as ScalingMode? : null;
+        string? scalingWidthString = parameters.TryGetValue(ScalingWidthParameterKey, out var scalingWidthValue) ? scalingWidthValue as string : null;
+        string? scalingHeightString = parameters.TryGetValue(ScalingHeightParameterKey, out var scalingHeightValue) ? scalingHeightValue as string : null;
+        bool? keepRatio = parameters.TryGetValue(KeepRatioParameterKey, out var keepRatioValue) ? keepRatioValue as bool? : null;
+        ScalingAlgorythm? scalingAlgorythm = parameters.TryGetValue(ScalingAlgorythmParameterKey, out var scalingAlgorythmValue) ? scalingAlgorythmValue as ScalingAlgorythm? : null;
         // Every parameter is required to be present with the right type, including the scaling
         // ones when ScalingMode is None.
         if (!imageFormat.HasValue || qualityLevelString is null || directoryPath is null || !deleteOriginalFile.HasValue || !sendToRecycleBin.HasValue || !scalingMode.HasValue || scalingWidthString is null || scalingHeightString is null || !keepRatio.HasValue || !scalingAlgorythm.HasValue)
@@ -102,8 +102,8 @@ public class ConvertImageCommand : OperationCommand
         // The -1 sentinel cannot collide with a real size, because any width or height given must
         // parse to a value above zero. An empty string leaves the sentinel in place and becomes
         // null here, meaning that side was not specified.
-        int? scalingWidth1 = scalingWidth != -1 ? scalingWidth : null;
-        int? scalingHeight1 = scalingHeight != -1 ? scalingHeight : null;
+        int? givenScalingWidth = scalingWidth != -1 ? scalingWidth : null;
+        int? givenScalingHeight = scalingHeight != -1 ? scalingHeight : null;
         if (file is DirectoryInfo)
         {
             context.LogWriter.Skip("フォルダーは対象外です。");
@@ -142,7 +142,7 @@ public class ConvertImageCommand : OperationCommand
         // directoryPath is null only when the original file has no directory name. In that case
         // the bare file name is used.
         string? newFilePath = directoryPath is null ? newFileName : Path.Combine(directoryPath, newFileName);
-        context.LogWriter.WriteData("中間データ", $"変換後のファイルのパス", newFilePath);
+        context.LogWriter.WriteData("中間データ", "変換後のファイルのパス", newFilePath);
         switch (scalingMode)
         {
             case ScalingMode.None:
@@ -172,7 +172,7 @@ public class ConvertImageCommand : OperationCommand
                         original.BeginInit();
                         original.StreamSource = originalImageStream;
                         original.EndInit();
-                        var (noNeedToScaling, width, height) = GetNewImageSize(width: original.PixelWidth, height: original.PixelHeight, scalingMode: scalingMode.Value, scalingWidth: scalingWidth1, scalingHeight: scalingHeight1, keepRatio: keepRatio.Value);
+                        var (noNeedToScaling, width, height) = GetNewImageSize(width: original.PixelWidth, height: original.PixelHeight, scalingMode: scalingMode.Value, scalingWidth: givenScalingWidth, scalingHeight: givenScalingHeight, keepRatio: keepRatio.Value);
                         // When no scaling is needed, the decoded image is encoded as is, and
                         // no render pass is made.
                         encoder.Frames.Add(BitmapFrame.Create(noNeedToScaling ? original : ScaleImage(image: original, width: width, height: height, scalingAlgorythm: scalingAlgorythm.Value)));
@@ -311,11 +311,11 @@ public class ConvertImageCommand : OperationCommand
     {
         try
         {
-            ImageFormat? imageFormat = parameters.TryGetValue(ImageFormatParameterKey, out var value1) ? value1 as ImageFormat? : null;
-            string? qualityLevelString = parameters.TryGetValue(QualityLevelParameterKey, out var value2) ? value2 as string : null;
-            string? scalingWidthString = parameters.TryGetValue(ScalingWidthParameterKey, out var value3) ? value3 as string : null;
-            string? scalingHeightString = parameters.TryGetValue(ScalingHeightParameterKey, out var value4) ? value4 as string : null;
-            string? directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var value5) ? value5 as string : null;
+            ImageFormat? imageFormat = parameters.TryGetValue(ImageFormatParameterKey, out var imageFormatValue) ? imageFormatValue as ImageFormat? : null;
+            string? qualityLevelString = parameters.TryGetValue(QualityLevelParameterKey, out var qualityLevelValue) ? qualityLevelValue as string : null;
+            string? scalingWidthString = parameters.TryGetValue(ScalingWidthParameterKey, out var scalingWidthValue) ? scalingWidthValue as string : null;
+            string? scalingHeightString = parameters.TryGetValue(ScalingHeightParameterKey, out var scalingHeightValue) ? scalingHeightValue as string : null;
+            string? directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var directoryPathValue) ? directoryPathValue as string : null;
             if (!imageFormat.HasValue || qualityLevelString is null || scalingWidthString is null || scalingHeightString is null || directoryPath is null)
                 throw new ArgumentException("パラメーターを取得できません。");
             int scalingWidth = -1;
