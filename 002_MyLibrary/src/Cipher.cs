@@ -26,9 +26,9 @@ public class Cipher
     /// <summary>
     /// 文字列を暗号化する。
     /// </summary>
-    /// <param name="plainTest">平文</param>
+    /// <param name="plainText">平文</param>
     /// <returns>Base64文字列の暗号文</returns>
-    public string Encrypt(string plainTest)
+    public string Encrypt(string plainText)
     {
         using var aes = Aes.Create();
         aes.Key = aesKey;
@@ -39,7 +39,7 @@ public class Cipher
         using (var cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
         {
             using var sw = new StreamWriter(cs);
-            sw.Write(plainTest);
+            sw.Write(plainText);
         }
         // ms is read only after the CryptoStream is disposed, because disposing flushes the final
         // padded block.

@@ -60,8 +60,8 @@ public class SortedObservableCollection<T> : ObservableCollection<T>
         // insertion order; each insert is O(n).
         for (var i = 0; i < Count; i++)
         {
-            var freeItem = this[i];
-            if (comparer.Compare(item, freeItem) < 0)
+            var existingItem = this[i];
+            if (comparer.Compare(item, existingItem) < 0)
             {
                 insertAtIndex = i;
                 break;
@@ -83,8 +83,8 @@ public class SortedObservableCollection<T> : ObservableCollection<T>
         {
             // The item is compared against the others as if it had already been removed.
             if (i == currentIndex) continue; // 自分自身は除外する
-            var freeItem = this[i];
-            if (comparer.Compare(movedItem, freeItem) < 0)
+            var existingItem = this[i];
+            if (comparer.Compare(movedItem, existingItem) < 0)
             {
                 moveToIndex = i;
                 break;

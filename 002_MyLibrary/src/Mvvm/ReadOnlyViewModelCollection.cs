@@ -39,7 +39,7 @@ public class ReadOnlyViewModelCollection<TViewModel, TModel> : ReadOnlyObservabl
         this.viewModelCollection = viewModelCollection;
         this.modelCollection = modelCollection;
         this.convertToViewModel = convertToViewModel;
-        AttachAllItem();
+        AttachAllItems();
         // This subscription is never removed, so the source collection keeps this instance
         // reachable for as long as the source lives.
         modelCollection.CollectionChanged += ModelCollection_CollectionChanged;
@@ -84,7 +84,7 @@ public class ReadOnlyViewModelCollection<TViewModel, TModel> : ReadOnlyObservabl
     /// <summary>
     /// すべての要素の <see cref="INotifyPropertyChanged.PropertyChanged"/> イベントをフックします。
     /// </summary>
-    private void AttachAllItem()
+    private void AttachAllItems()
     {
         foreach (var item in viewModelCollection)
         {
@@ -96,7 +96,7 @@ public class ReadOnlyViewModelCollection<TViewModel, TModel> : ReadOnlyObservabl
     /// <see cref="INotifyPropertyChanged.PropertyChanged"/> イベントのフックを解除します。
     /// </summary>
     /// <param name="item">要素。</param>
-    private void DettachItem(TViewModel item)
+    private void DetachItem(TViewModel item)
     {
         if (attachingItems.Contains(item))
         {
@@ -108,7 +108,7 @@ public class ReadOnlyViewModelCollection<TViewModel, TModel> : ReadOnlyObservabl
     /// <summary>
     /// すべての要素の <see cref="INotifyPropertyChanged.PropertyChanged"/> イベントのフックを解除します。
     /// </summary>
-    private void DettachAllItems()
+    private void DetachAllItems()
     {
         // Unhooks using the tracked list rather than viewModelCollection, so items already gone
         // from the collection are still released.
@@ -152,7 +152,7 @@ public class ReadOnlyViewModelCollection<TViewModel, TModel> : ReadOnlyObservabl
             case NotifyCollectionChangedAction.Remove:
                 // The view model is looked up by index before removal, since the model alone
                 // cannot locate it.
-                DettachItem(viewModelCollection[e.OldStartingIndex]);
+                DetachItem(viewModelCollection[e.OldStartingIndex]);
                 viewModelCollection.RemoveAt(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Replace:
@@ -163,7 +163,7 @@ public class ReadOnlyViewModelCollection<TViewModel, TModel> : ReadOnlyObservabl
 
                 // The old view model at that index is unhooked before it is overwritten, otherwise
                 // it would stay subscribed.
-                DettachItem(viewModelCollection[e.NewStartingIndex]);
+                DetachItem(viewModelCollection[e.NewStartingIndex]);
                 TViewModel replacingViewModel = convertToViewModel.Invoke(replacingModel);
                 AttachItem(replacingViewModel);
                 viewModelCollection[e.NewStartingIndex] = replacingViewModel;
@@ -171,7 +171,7 @@ public class ReadOnlyViewModelCollection<TViewModel, TModel> : ReadOnlyObservabl
             case NotifyCollectionChangedAction.Reset:
                 // Reset carries no item lists, so everything is unhooked and rebuilt from the
                 // current model collection.
-                DettachAllItems();
+                DetachAllItems();
                 viewModelCollection.Clear();
                 foreach (TModel model in modelCollection)
                 {

@@ -34,7 +34,7 @@ public static class AbbreviateableTextBehavior
     /// MaxLines 添付プロパティ。0以下の場合は行数制限なしと判断する。
     /// </summary>
     public static readonly DependencyProperty MaxLinesProperty =
-        DependencyProperty.RegisterAttached("MaxLines", typeof(int), typeof(AbbreviateableTextBehavior), new PropertyMetadata(System.Convert.ToInt32(value: 0), OnPropertyChanged));
+        DependencyProperty.RegisterAttached("MaxLines", typeof(int), typeof(AbbreviateableTextBehavior), new PropertyMetadata(0, OnPropertyChanged));
 
     /// <summary>
     /// IsAbbreviated 添付プロパティ。 True の場合に <see cref="MaxLinesProperty"/>  に基づいて省略する。

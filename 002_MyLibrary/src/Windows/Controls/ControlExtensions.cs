@@ -45,11 +45,11 @@ public static class ControlExtensions
     {
         // The first result is a header the point lies above or on; the second is the last realized
         // entry seen, used when the point is below every header.
-        var (item1, item2) = GetItemCore(treeView, null, p, []);
-        if (item1 is not null)
-            return (item1.Value.Item1, new(item1.Value.Item2));
-        if (item2 is not null)
-            return (item2.Value.Item1, new(item2.Value.Item2));
+        var (hitItem, lastItem) = GetItemCore(treeView, null, p, []);
+        if (hitItem is not null)
+            return (hitItem.Value.Item1, new(hitItem.Value.Item2));
+        if (lastItem is not null)
+            return (lastItem.Value.Item1, new(lastItem.Value.Item2));
         return null;
     }
 
@@ -63,10 +63,10 @@ public static class ControlExtensions
     {
         (TreeViewItem, int[])? backupItem = null;
 
-        var ig = parent is null ? treeView.ItemContainerGenerator : parent.ItemContainerGenerator;
-        for (var i = 0; i < ig.Items.Count; i++)
+        var generator = parent is null ? treeView.ItemContainerGenerator : parent.ItemContainerGenerator;
+        for (var i = 0; i < generator.Items.Count; i++)
         {
-            if (ig.ContainerFromIndex(i) is not TreeViewItem item)
+            if (generator.ContainerFromIndex(i) is not TreeViewItem item)
                 continue;
 
             // Records the current path, so a point below everything resolves to the last visible
@@ -83,11 +83,11 @@ public static class ControlExtensions
             if (!item.IsExpanded)
                 continue;
 
-            var (ret1, ret2) = GetItemCore(treeView, item, p, [.. indexPath, i]);
-            if (ret1 is not null)
-                return (ret1.Value, null);
-            if (ret2 is not null)
-                backupItem = ret2.Value;
+            var (childHitItem, childLastItem) = GetItemCore(treeView, item, p, [.. indexPath, i]);
+            if (childHitItem is not null)
+                return (childHitItem.Value, null);
+            if (childLastItem is not null)
+                backupItem = childLastItem.Value;
         }
 
         return (null, backupItem);

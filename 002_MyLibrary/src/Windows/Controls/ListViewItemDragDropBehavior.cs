@@ -130,25 +130,14 @@ public static class ListViewItemDragDropBehavior
 	{
 		if (!e.Data.GetDataPresent(typeof(ListViewItem)) || dragInfo is null || sender != dragInfo.ListView) return;
 
-		Point p;
-		ListViewItem listViewItem;
-		Dock dock;
-		int index;
-
 		if (dragInfo.DragStart is null) throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("ドラッグ開始時の位置を取得できません。");
-		p = e.GetPosition(dragInfo.Item);
+		var p = e.GetPosition(dragInfo.Item);
 		// Moves the ghost by how far the cursor has travelled from the grab point, measured in the
 		// item's own coordinates.
 		dragInfo.ItemAdorner.Offset = p - dragInfo.DragStart.Value;
 
 		p = e.GetPosition(dragInfo.ListView);
-		if (dragInfo.DropTest(p) is (ListViewItem listViewItem_, Dock dock_, int index_))
-		{
-			listViewItem = listViewItem_;
-			dock = dock_;
-			index = index_;
-		}
-		else throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("現在のカーソル位置に近い項目を取得できません。");
+		if (dragInfo.DropTest(p) is not (ListViewItem listViewItem, Dock dock, int index)) throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("現在のカーソル位置に近い項目を取得できません。");
 
 		// The insertion mark is rebuilt on every DragOver so it follows the nearest row and side.
 		// The old one is removed first so marks do not pile up.
@@ -182,7 +171,7 @@ public static class ListViewItemDragDropBehavior
 
 		dragInfo.LastAutoScroll = now;
 
-		// Item-based scroll units count rows, not pixels. The step of 10 becomes 10 / 20 = 0,
+		// Item-based scroll units count rows, not pixels. The step of 10 becomes 10 / 20 = 0.5,
 		// which is raised to the minimum of 1 row per tick.
 		var scroll = dragInfo.ScrollUnit == ScrollUnit.Pixel ? dragInfo.AutoScrollStep : Math.Max(dragInfo.AutoScrollStep / 20, 1);
 
@@ -372,9 +361,9 @@ class ListViewItemDragInfo
 /// Passed to the drop command. NewIndex is an insertion slot that counts the source row, so it
 /// ranges from 0 to Items.Count.
 /// </summary>
-public struct ListViewItemDropInfo(DragDropEffects efects, int oldIndex, int newIndex)
+public struct ListViewItemDropInfo(DragDropEffects effects, int oldIndex, int newIndex)
 {
-	public DragDropEffects Effects { get; } = efects;
+	public DragDropEffects Effects { get; } = effects;
 
 	public int OldIndex { get; } = oldIndex;
 

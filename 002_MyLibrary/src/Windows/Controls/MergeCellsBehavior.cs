@@ -142,7 +142,7 @@ public class MergeCellsBehavior
             if (GetAutoMergeColumnCells(dataGrid.Columns[columnIndex]))
             {
                 string? current = null;
-                var temp = new List<DataGridCell>();
+                var runCells = new List<DataGridCell>();
 
                 // A run is a vertical sequence of cells in one column with identical non-empty
                 // text, e.g. rows 2, 3 and 4 all showing "A" give one three-cell merge.
@@ -159,40 +159,40 @@ public class MergeCellsBehavior
                         if (textBlock.Text == current)
                         {
                             // 一連のセルの値が同一
-                            temp.Add(cell);
+                            runCells.Add(cell);
                         }
                         else
                         {
                             // 一連のセルの文字列が違う/一連のセルの始まり
-                            if (current is not null && temp.Count >= 2)
+                            if (current is not null && runCells.Count >= 2)
                             {
                                 // 一連のセルが確定
-                                mergedCells.Add([.. temp]);
+                                mergedCells.Add([.. runCells]);
                             }
 
-                            temp.Clear();
+                            runCells.Clear();
                             current = textBlock.Text;
-                            temp.Add(cell);
+                            runCells.Add(cell);
                         }
                     }
                     else
                     {
                         // 一連のセルが途切れた
-                        if (current is not null && temp.Count >= 2)
+                        if (current is not null && runCells.Count >= 2)
                         {
-                            mergedCells.Add([.. temp]);
+                            mergedCells.Add([.. runCells]);
                         }
 
                         current = null;
-                        temp.Clear();
+                        runCells.Clear();
                     }
                 }
 
                 // The last run of a column is never closed inside the loop, so it is flushed here;
                 // runs of a single cell are never merged.
-                if (current is not null && temp.Count >= 2)
+                if (current is not null && runCells.Count >= 2)
                 {
-                    mergedCells.Add([.. temp]);
+                    mergedCells.Add([.. runCells]);
                 }
             }
         }

@@ -68,8 +68,8 @@ internal class MergedCellAdorner : Adorner
 
         var grid = new Grid();
 
-        var adorner = CreateClone(original);
-        grid.Children.Add(adorner);
+        var clone = CreateClone(original);
+        grid.Children.Add(clone);
 
         border.Child = grid;
 

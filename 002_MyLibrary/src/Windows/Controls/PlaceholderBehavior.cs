@@ -62,9 +62,9 @@ public static class PlaceholderBehavior
             {
                 // An existing adorner is reused and only its text is replaced, so the handlers are
                 // never subscribed twice.
-                if (attachingTargets.TryGetValue(textBox, out var timer))
+                if (attachingTargets.TryGetValue(textBox, out var adorner))
                 {
-                    timer.Text = str;
+                    adorner.Text = str;
                     return;
                 }
 

@@ -526,9 +526,9 @@ namespace MyLibrary.Windows.Controls
 	/// </summary>
 	public struct TreeViewItemDropInfo
 	{
-		public TreeViewItemDropInfo(DragDropEffects efects, IndexPath oldIndexPath, IndexPath newIndexPath)
+		public TreeViewItemDropInfo(DragDropEffects effects, IndexPath oldIndexPath, IndexPath newIndexPath)
 		{
-			this.Effects = efects;
+			this.Effects = effects;
 			this.OldIndexPath = oldIndexPath;
 			this.NewIndexPath = newIndexPath;
 		}
