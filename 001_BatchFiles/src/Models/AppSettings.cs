@@ -100,14 +100,14 @@ internal class AppSettings
     /// </summary>
     public void AddSampleToFavoriteOperations()
     {
-        var command1 = OperationCommandExtensions.GetCommand(typeof(ReplaceFileNameByRegexCommand));
-        var command2 = OperationCommandExtensions.GetCommand(typeof(ExecuteAppCommand));
+        var regexRenameCommand = OperationCommandExtensions.GetCommand(typeof(ReplaceFileNameByRegexCommand));
+        var executeAppCommand = OperationCommandExtensions.GetCommand(typeof(ExecuteAppCommand));
 
-        var commandName1 = typeof(ReplaceFileNameByRegexCommand).FullName;
-        var commandName2 = typeof(ExecuteAppCommand).FullName;
+        var regexRenameCommandName = typeof(ReplaceFileNameByRegexCommand).FullName;
+        var executeAppCommandName = typeof(ExecuteAppCommand).FullName;
 
         // Both sample commands must resolve by type, or no samples are added and this throws.
-        if (command1 == null || command2 == null || commandName1 == null || commandName2 == null)
+        if (regexRenameCommand == null || executeAppCommand == null || regexRenameCommandName == null || executeAppCommandName == null)
         {
             throw CreateInvalidOperationExceptionForDebug("サンプルに使うコマンドを取得できません。");
         }
@@ -117,55 +117,55 @@ internal class AppSettings
         string name;
 
         name = "名前の先頭に文字を挿入する";
-        parameters = CreateDefaultParameters(command1);
+        parameters = CreateDefaultParameters(regexRenameCommand);
         parameters["FindString"] = "^";
         parameters["ReplaceString"] = "(挿入したい文字列)";
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName1, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(regexRenameCommandName, parameters)));
 
         name = "名前の末尾に文字を挿入する";
-        parameters = CreateDefaultParameters(command1);
+        parameters = CreateDefaultParameters(regexRenameCommand);
         // Lazy group 1 keeps the name, group 2 the last extension if any; "a.b.txt" gives $1 "a.b"
         // and $2 ".txt".
         parameters["FindString"] = @"^(.*?)(\.[^.]+)?$";
         parameters["ReplaceString"] = @"$1(挿入したい文字列)$2";
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName1, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(regexRenameCommandName, parameters)));
 
         name = "名前の先頭の 3 文字を置き換える";
-        parameters = CreateDefaultParameters(command1);
+        parameters = CreateDefaultParameters(regexRenameCommand);
         parameters["FindString"] = "^.{3}";
         parameters["ReplaceString"] = "(置き換えたい文字列)";
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName1, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(regexRenameCommandName, parameters)));
 
         name = "名前の末尾の 3 文字を置き換える";
-        parameters = CreateDefaultParameters(command1);
+        parameters = CreateDefaultParameters(regexRenameCommand);
         // Three characters before the last extension are dropped; "report.txt" keeps "repo" and
         // ".txt".
         parameters["FindString"] = @"^(.*?).{3}(\.[^.]+)?$";
         parameters["ReplaceString"] = @"$1(置き換えたい文字列)$2";
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName1, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(regexRenameCommandName, parameters)));
 
         name = "拡張子を除いた名前を置き換える";
-        parameters = CreateDefaultParameters(command1);
+        parameters = CreateDefaultParameters(regexRenameCommand);
         // The name part is matched without capturing, so $1 is the extension; "a.txt" becomes the
         // new text plus ".txt".
         parameters["FindString"] = @"^(?:.*?)(\.[^.]+)?$";
         parameters["ReplaceString"] = @"(置き換えたい文字列)$1";
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName1, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(regexRenameCommandName, parameters)));
 
         name = "拡張子を置き換える";
-        parameters = CreateDefaultParameters(command1);
+        parameters = CreateDefaultParameters(regexRenameCommand);
         // Only the last extension, with its dot, is replaced; names with no dot are left as they
         // are.
         parameters["FindString"] = @"(\.[^.]+)$";
         parameters["ReplaceString"] = "(置き換えたい文字列)";
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName1, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(regexRenameCommandName, parameters)));
 
         FavoriteOperations.Add(rootNode);
 
         rootNode = new(FavoriteOperationNodeType.NodeFolder, "7-Zip のサンプル (7-Zip のインストールが必要)", null);
 
         name = "7-Zip で圧縮ファイルを展開する";
-        parameters = CreateDefaultParameters(command2);
+        parameters = CreateDefaultParameters(executeAppCommand);
         parameters["WorkDirectory"] = "./";
         parameters["AppFilePath"] = @"C:\Program Files\7-Zip\7z.exe";
         parameters["Arguments"] = "x \"{fp}\"";
@@ -173,35 +173,35 @@ internal class AppSettings
         // text from the start.
         parameters["Password"] = CipherProvider.Default.Encrypt(string.Empty);
         parameters["CreateNoWindow"] = true;
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName2, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(executeAppCommandName, parameters)));
 
         name = "7-Zip で圧縮ファイルを展開する (出力フォルダーを指定)";
-        parameters = CreateDefaultParameters(command2);
+        parameters = CreateDefaultParameters(executeAppCommand);
         parameters["WorkDirectory"] = "./";
         parameters["AppFilePath"] = @"C:\Program Files\7-Zip\7z.exe";
         // Placeholders in braces are filled in per target file when the command runs.
         parameters["Arguments"] = "x -o\"./{FN}\" \"{fp}\"";
         parameters["Password"] = CipherProvider.Default.Encrypt(string.Empty);
         parameters["CreateNoWindow"] = true;
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName2, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(executeAppCommandName, parameters)));
 
         name = "7-Zip で圧縮ファイルを展開する (パスワードを指定)";
-        parameters = CreateDefaultParameters(command2);
+        parameters = CreateDefaultParameters(executeAppCommand);
         parameters["WorkDirectory"] = "./";
         parameters["AppFilePath"] = @"C:\Program Files\7-Zip\7z.exe";
         parameters["Arguments"] = "x -p\"{p}\" \"{fp}\"";
         parameters["Password"] = CipherProvider.Default.Encrypt(string.Empty);
         parameters["CreateNoWindow"] = true;
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName2, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(executeAppCommandName, parameters)));
 
         name = "7-Zip で圧縮ファイルを展開する (出力フォルダー、パスワードを指定)";
-        parameters = CreateDefaultParameters(command2);
+        parameters = CreateDefaultParameters(executeAppCommand);
         parameters["WorkDirectory"] = "./";
         parameters["AppFilePath"] = @"C:\Program Files\7-Zip\7z.exe";
         parameters["Arguments"] = "x -o\"./{FN}\" -p\"{p}\" \"{fp}\"";
         parameters["Password"] = CipherProvider.Default.Encrypt(string.Empty);
         parameters["CreateNoWindow"] = true;
-        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(commandName2, parameters)));
+        rootNode.Nodes.Add(new FavoriteOperationNode(FavoriteOperationNodeType.Node, name, new Operation(executeAppCommandName, parameters)));
 
         FavoriteOperations.Add(rootNode);
     }

@@ -54,15 +54,13 @@ internal class BatchProjectTask
 		this.status = BatchProjectTaskStatus.Running;
 		// Log items are appended from the worker thread started by StartAsync; readers on other
 		// threads see an unsynchronized list.
-		this.logItems.Add((ITaskLogItem)new MessageLogItem("一括処理を開始します。"));
+		this.logItems.Add(new MessageLogItem("一括処理を開始します。"));
 		this.Run(token);
 	}
 
 	public async Task StartAsync(CancellationToken token)
 	{
-		BatchProjectTask batchProjectTask = this;
-		CancellationToken token1 = token;
-		await Task.Run((Action)(() => batchProjectTask.Start(token1)));
+		await Task.Run(() => this.Start(token));
 	}
 
 	private void ResumeNext(CancellationToken token)
@@ -82,7 +80,7 @@ internal class BatchProjectTask
 		if (this.subFiles == null)
 		{
 			fileIndex = this.currentFileIndex.Value + 1;
-			subFiles = (List<FileSystemInfo>?) null;
+			subFiles = null;
 			startSubFileIndex = 0;
 		}
 		else
@@ -97,18 +95,16 @@ internal class BatchProjectTask
 			startSubFileIndex = this.currentSubFileIndex.Value + 1;
 		}
 		this.status = BatchProjectTaskStatus.Running;
-		this.logItems.Add((ITaskLogItem) new MessageLogItem("一括処理を再開します。"));
+		this.logItems.Add(new MessageLogItem("一括処理を再開します。"));
 		this.Run(operationIndex, fileIndex, subFiles, startSubFileIndex, token);
 	}
 
 	public async Task ResumeNextAsync(CancellationToken token)
 	{
-		BatchProjectTask batchProjectTask = this;
-		CancellationToken token1 = token;
-		await Task.Run((Action) (() => batchProjectTask.ResumeNext(token1)));
+		await Task.Run(() => this.ResumeNext(token));
 	}
 
-	private void Run(CancellationToken token) => this.Run(0, 0, (List<FileSystemInfo>?) null, 0, token);
+	private void Run(CancellationToken token) => this.Run(0, 0, null, 0, token);
 
 	private void Run(
 	  int startOperationIndex,
@@ -123,14 +119,14 @@ internal class BatchProjectTask
 			// operation and the sub-file start after each item.
 			for (int operationIndex = startOperationIndex; operationIndex < this.operations.Count; ++operationIndex)
 			{
-				this.currentOperationIndex = new int?(operationIndex);
+				this.currentOperationIndex = operationIndex;
 				this.currentOperation = this.operations[operationIndex];
 				// No-op and unknown commands are skipped without touching the current file or
 				// sub-file state.
 				if (!(this.currentOperation.Command is OperationCommands.NoOperationCommand) && !(this.currentOperation.Command is OperationCommands.UnknownCommand))
 				{
-					OperationTarget? target = this.currentOperation.Parameters["Target"] as OperationTarget?;
-					FileFilter? filter = this.currentOperation.Parameters["Filter"] as FileFilter?;
+					OperationTarget? target = this.currentOperation.Parameters[Operation.TargetParameterKey] as OperationTarget?;
+					FileFilter? filter = this.currentOperation.Parameters[Operation.FilterParameterKey] as FileFilter?;
 					if (!target.HasValue || !filter.HasValue)
 						throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("対象パラメーター、またはフィルターパラメーターが見つかりません。");
 					string? filterPatternAsRegex = null;
@@ -147,12 +143,12 @@ internal class BatchProjectTask
 					{
 						try
 						{
-							this.currentFileIndex = new int?(fileIndex);
+							this.currentFileIndex = fileIndex;
 							this.currentFile = this.files[fileIndex];
 							// Cleared before each item so a failure on a File target leaves
 							// subFiles null, which ResumeNext reads as "resume at the next item".
 							this.subFiles = null;
-							this.currentSubFileIndex = new int?();
+							this.currentSubFileIndex = null;
 							this.currentSubFile = null;
 							if (target.Value.Type == OperationTargetType.File)
 							{
@@ -177,14 +173,14 @@ internal class BatchProjectTask
 								if (isTarget && (filterPatternAsRegex == null || Regex.IsMatch(this.currentFile.Name, filterPatternAsRegex)))
 								{
 									OperationLogItem logItem = new OperationLogItem("ファイル操作を実行します。", this.currentOperation.Command.Name, this.currentFile.FullName);
-									BatchProjectTask.WriteParameterLogData(logItem, this.currentOperation);
+									WriteParameterLogData(logItem, this.currentOperation);
 									try
 									{
 										// The count is incremented before Execute, so the
 										// zero-based index passed is count - 1 and still counts an
 										// item whose command throws.
 										++this.processedFileCount;
-										FileSystemInfo fileSystemInfo = this.currentOperation.Command.Execute(this.currentFile, this.currentOperation.Parameters, new BatchFiles.OperationCommands.CommandContext(logItem.GetWriter(), (BatchFiles.OperationCommands.IPasswordDecryptor) PasswordDecryptor.Default, this.processedFileCount - 1, this.processedFileCount - 1));
+										FileSystemInfo fileSystemInfo = this.currentOperation.Command.Execute(this.currentFile, this.currentOperation.Parameters, new BatchFiles.OperationCommands.CommandContext(logItem.GetWriter(), PasswordDecryptor.Default, this.processedFileCount - 1, this.processedFileCount - 1));
 										if (!logItem.Result.HasValue)
 											logItem.WriteResult(OperationResult.Success, null, null);
 										// A command may return a replacement entry, such as after
@@ -203,7 +199,7 @@ internal class BatchProjectTask
 									finally
 									{
 										logItem.WriteEndTime();
-										this.logItems.Add((ITaskLogItem) logItem);
+										this.logItems.Add(logItem);
 									}
 									// Cancellation is checked only after an item finishes, so an
 									// item is never abandoned midway; the resulting
@@ -232,8 +228,7 @@ internal class BatchProjectTask
 											{
 												// A non-directory item yields an empty list, so the
 												// operation silently does nothing for it.
-												subFiles.AddRange(BatchProjectTask.ConvertToSubFiles((DirectoryInfo) this.currentFile, filter.Value.FilterType, filter.Value.FilterPattern));
-												break;
+												subFiles.AddRange(ConvertToSubFiles((DirectoryInfo) this.currentFile, filter.Value.FilterType, filter.Value.FilterPattern));
 											}
 											break;
 										case OperationTargetType.GrandchildFiles:
@@ -241,8 +236,7 @@ internal class BatchProjectTask
 											if (this.currentFile is DirectoryInfo)
 											{
 												foreach (DirectoryInfo directory in ((DirectoryInfo) this.currentFile).GetDirectories())
-													subFiles.AddRange(BatchProjectTask.ConvertToSubFiles(directory, filter.Value.FilterType, filter.Value.FilterPattern));
-												break;
+													subFiles.AddRange(ConvertToSubFiles(directory, filter.Value.FilterType, filter.Value.FilterPattern));
 											}
 											break;
 										default:
@@ -254,23 +248,23 @@ internal class BatchProjectTask
 									{
 										FileComparer comparer = new FileComparer();
 										comparer.Options = new FileSortOptions(target.Value.SortProperty, target.Value.SortDirection);
-										subFiles.Sort((IComparer<FileSystemInfo>) comparer);
+										subFiles.Sort(comparer);
 									}
 									this.subFiles = subFiles;
 								}
-								for (int sIndex = startSubFileIndex; sIndex < this.subFiles.Count; ++sIndex)
+								for (int subFileIndex = startSubFileIndex; subFileIndex < this.subFiles.Count; ++subFileIndex)
 								{
-									this.currentSubFileIndex = new int?(sIndex);
-									this.currentSubFile = this.subFiles[sIndex];
+									this.currentSubFileIndex = subFileIndex;
+									this.currentSubFile = this.subFiles[subFileIndex];
 									OperationLogItem logItem = new OperationLogItem("ファイル操作を実行します。", this.currentOperation.Command.Name, this.currentSubFile.FullName);
-									BatchProjectTask.WriteParameterLogData(logItem, this.currentOperation);
+									WriteParameterLogData(logItem, this.currentOperation);
 									try
 									{
 										++this.processedFileCount;
 										// Unlike the File case, the return value is ignored and
 										// the second index is the position within this sub-file
 										// list.
-										this.currentOperation.Command.Execute(this.currentSubFile, this.currentOperation.Parameters, new BatchFiles.OperationCommands.CommandContext(logItem.GetWriter(), (BatchFiles.OperationCommands.IPasswordDecryptor) PasswordDecryptor.Default, this.processedFileCount - 1, sIndex));
+										this.currentOperation.Command.Execute(this.currentSubFile, this.currentOperation.Parameters, new BatchFiles.OperationCommands.CommandContext(logItem.GetWriter(), PasswordDecryptor.Default, this.processedFileCount - 1, subFileIndex));
 										if (!logItem.Result.HasValue)
 											logItem.WriteResult(OperationResult.Success, null, null);
 									}
@@ -283,7 +277,7 @@ internal class BatchProjectTask
 									finally
 									{
 										logItem.WriteEndTime();
-										this.logItems.Add((ITaskLogItem) logItem);
+										this.logItems.Add(logItem);
 									}
 									token.ThrowIfCancellationRequested();
 								}
@@ -302,18 +296,18 @@ internal class BatchProjectTask
 				}
 			}
 			this.status = BatchProjectTaskStatus.RanToCompletion;
-			this.logItems.Add((ITaskLogItem) new MessageLogItem("一括処理を完了します。"));
+			this.logItems.Add(new MessageLogItem("一括処理を完了します。"));
 		}
 		catch (OperationCanceledException)
 		{
 			this.status = BatchProjectTaskStatus.CanceledByUser;
-			this.logItems.Add((ITaskLogItem) new MessageLogItem("ユーザーが中断したため、一括処理を終了します。"));
+			this.logItems.Add(new MessageLogItem("ユーザーが中断したため、一括処理を終了します。"));
 		}
 		catch
 		{
 			// Any other exception marks the run as resumable and is rethrown to the caller.
 			this.status = BatchProjectTaskStatus.Canceled;
-			this.logItems.Add((ITaskLogItem) new MessageLogItem("問題が発生したため、一括処理を中断します。"));
+			this.logItems.Add(new MessageLogItem("問題が発生したため、一括処理を中断します。"));
 			throw;
 		}
 	}
@@ -333,15 +327,15 @@ internal class BatchProjectTask
 		switch (filterType)
 		{
 			case FileFilterType.None:
-				return filterPattern.Length <= 0 ? ((IEnumerable<FileSystemInfo>) directory.GetFileSystemInfos()).Cast<FileSystemInfo>() : ((IEnumerable<FileSystemInfo>) directory.GetFileSystemInfos(filterPattern)).Cast<FileSystemInfo>();
+				return filterPattern.Length <= 0 ? directory.GetFileSystemInfos() : directory.GetFileSystemInfos(filterPattern);
 			case FileFilterType.Directory:
-				return filterPattern.Length <= 0 ? ((IEnumerable<DirectoryInfo>) directory.GetDirectories()).Cast<FileSystemInfo>() : ((IEnumerable<DirectoryInfo>) directory.GetDirectories(filterPattern)).Cast<FileSystemInfo>();
+				return filterPattern.Length <= 0 ? directory.GetDirectories() : directory.GetDirectories(filterPattern);
 			case FileFilterType.EmptyDirectory:
 				// EmptyDirectory enumerates each directory again to test emptiness, once per
 				// candidate.
-				return filterPattern.Length <= 0 ? ((IEnumerable<DirectoryInfo>) directory.GetDirectories()).Where<DirectoryInfo>((Func<DirectoryInfo, bool>) (c => c.GetFileSystemInfos().Length == 0)).Cast<FileSystemInfo>() : ((IEnumerable<DirectoryInfo>) directory.GetDirectories(filterPattern)).Where<DirectoryInfo>((Func<DirectoryInfo, bool>) (d => d.GetFileSystemInfos().Length == 0)).Cast<FileSystemInfo>();
+				return filterPattern.Length <= 0 ? directory.GetDirectories().Where(c => c.GetFileSystemInfos().Length == 0) : directory.GetDirectories(filterPattern).Where(d => d.GetFileSystemInfos().Length == 0);
 			case FileFilterType.File:
-				return filterPattern.Length <= 0 ? ((IEnumerable<FileInfo>) directory.GetFiles()).Cast<FileSystemInfo>() : ((IEnumerable<FileInfo>) directory.GetFiles(filterPattern)).Cast<FileSystemInfo>();
+				return filterPattern.Length <= 0 ? directory.GetFiles() : directory.GetFiles(filterPattern);
 			default:
 				throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"フィルターの種類が不正です (種類: {filterType}) 。");
 		}
@@ -354,29 +348,27 @@ internal class BatchProjectTask
 		{
 			// Target and Filter are left out because they are structural parameters, not command
 			// settings.
-			if (!(key == "Target") && !(key == "Filter"))
+			if (key != Operation.TargetParameterKey && key != Operation.FilterParameterKey)
 			{
 				ParameterViewModel parameterViewModel = new ParameterViewModel(operation.Parameters, key, parameterDefinitionProvider);
 				string name = parameterViewModel.Name;
-				string? str1;
+				string? value;
 				switch (parameterViewModel.Type)
 				{
 					case BatchFiles.OperationCommands.ParameterType.Boolean:
-						str1 = parameterViewModel.BoolValueAsString;
+						value = parameterViewModel.BoolValueAsString;
 						break;
 					case BatchFiles.OperationCommands.ParameterType.Enum:
-						str1 = parameterViewModel.EnumValueAsString;
+						value = parameterViewModel.EnumValueAsString;
 						break;
 					case BatchFiles.OperationCommands.ParameterType.Password:
-						str1 = parameterViewModel.PasswordValueAsString;
+						value = parameterViewModel.PasswordValueAsString;
 						break;
 					default:
-						object? obj = operation.Parameters[key];
-						str1 = obj != null ? obj.ToString() : (string?) null;
+						value = operation.Parameters[key]?.ToString();
 						break;
 				}
-				string? str2 = str1;
-				logItem.WriteData("パラメーター", name, str2);
+				logItem.WriteData("パラメーター", name, value);
 			}
 		}
 	}

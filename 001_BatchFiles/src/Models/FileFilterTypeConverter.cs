@@ -20,7 +20,7 @@ internal class FileFilterTypeConverter : EnumToStringConverter<FileFilterType>
       case FileFilterType.File:
         return "ファイルのみ";
       default:
-        return (string?) null;
+        return null;
     }
   }
 }

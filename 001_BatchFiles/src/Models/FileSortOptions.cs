@@ -23,16 +23,12 @@ internal struct FileSortOptions
   {
     if (!obj.HasValue)
       return false;
-    TargetFileSortProperty property1 = this.Property;
-    ListSortDirection direction1 = this.Direction;
-    TargetFileSortProperty property2 = obj.Value.Property;
-    ListSortDirection direction2 = obj.Value.Direction;
-    return property1 == property2 && direction1 == direction2;
+    return this.Property == obj.Value.Property && this.Direction == obj.Value.Direction;
   }
 
   public override int GetHashCode() => (this.Property, this.Direction).GetHashCode();
 
-  public static bool operator ==(FileSortOptions? x, FileSortOptions? y) => x.HasValue ? x.Equals((object?) y) : !y.HasValue;
+  public static bool operator ==(FileSortOptions? x, FileSortOptions? y) => x.HasValue ? x.Equals(y) : !y.HasValue;
 
   public static bool operator !=(FileSortOptions? x, FileSortOptions? y) => !(x == y);
 }

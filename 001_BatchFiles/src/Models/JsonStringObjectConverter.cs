@@ -32,73 +32,72 @@ internal class JsonStringObjectConverter : JsonConverter<object>
       reader.Read();
       // Every property value must be a JSON string or null; other token types make GetString
       // throw.
-      string? str = reader.GetString();
-      dictionary[key] = str;
+      dictionary[key] = reader.GetString();
     }
     if (reader.TokenType != JsonTokenType.EndObject)
       throw ExceptionExtensions.CreateJsonExceptionForDebug("EndObject を期待する位置で不正な要素を見つけました。");
-    string s = dictionary["$type"] ?? throw ExceptionExtensions.CreateJsonExceptionForDebug("型の名前が null です。");
+    string typeName = dictionary[TypePropertyName] ?? throw ExceptionExtensions.CreateJsonExceptionForDebug("型の名前が null です。");
     // A "Name, Assembly" form marks a plugin enum; a single name is resolved with Type.GetType.
-    string[] strArray = s.Split(", ");
+    string[] typeNameParts = typeName.Split(TypeNameSeparator);
     Type? type = null;
-    if (strArray.Length == 1)
+    if (typeNameParts.Length == 1)
     {
-      type = Type.GetType(s);
-      if (type == (Type?) null)
-        throw ExceptionExtensions.CreateJsonExceptionForDebug("不明な型です (型: " + s + ")。");
+      type = Type.GetType(typeName);
+      if (type == null)
+        throw ExceptionExtensions.CreateJsonExceptionForDebug("不明な型です (型: " + typeName + ")。");
     }
     else
     {
       foreach (Assembly pluginAssembly in OperationCommandExtensions.PluginAssemblies)
       {
-        if (pluginAssembly.GetName().Name == strArray[1])
+        if (pluginAssembly.GetName().Name == typeNameParts[1])
         {
-          type = pluginAssembly.GetType(strArray[0]);
+          type = pluginAssembly.GetType(typeNameParts[0]);
           break;
         }
       }
       // A plugin type that is missing is kept as UnknownEnumValue, so it can be written back
       // unchanged.
-      if (type == (Type?) null)
-        type = typeof (UnknownEnumValue);
+      if (type == null)
+        type = typeof(UnknownEnumValue);
     }
-    if (type != (Type?) null)
+    if (type != null)
     {
-      if (type == typeof (bool))
+      if (type == typeof(bool))
       {
-        if (bool.TryParse(dictionary["$value"], out bool result))
+        if (bool.TryParse(dictionary[ValuePropertyName], out bool result))
           return result;
-        throw ExceptionExtensions.CreateJsonExceptionForDebug("bool 型の値が不正です (値: " + dictionary["$value"] + ")。");
+        throw ExceptionExtensions.CreateJsonExceptionForDebug("bool 型の値が不正です (値: " + dictionary[ValuePropertyName] + ")。");
       }
-      if (type == typeof (string))
-        return dictionary["$value"];
+      if (type == typeof(string))
+        return dictionary[ValuePropertyName];
       if (type.IsEnum)
       {
-        if (Enum.TryParse(type, dictionary["$value"], out object? enumValue))
+        if (Enum.TryParse(type, dictionary[ValuePropertyName], out object? enumValue))
           return enumValue;
-        throw ExceptionExtensions.CreateJsonExceptionForDebug("列挙型の値が不正です (値: " + dictionary["$value"] + ")。");
+        throw ExceptionExtensions.CreateJsonExceptionForDebug("列挙型の値が不正です (値: " + dictionary[ValuePropertyName] + ")。");
       }
-      if (type == typeof (OperationTarget))
+      if (type == typeof(OperationTarget))
       {
-        OperationTargetType result1;
-        TargetFileSortProperty result2;
-        ListSortDirection result3;
-        if (!Enum.TryParse<OperationTargetType>(dictionary["Type"], out result1) || !Enum.TryParse<TargetFileSortProperty>(dictionary["SortProperty"], out result2) || !Enum.TryParse<ListSortDirection>(dictionary["SortDirection"], out result3))
-          throw ExceptionExtensions.CreateJsonExceptionForDebug($"{nameof (OperationTarget)} 型の値が不正です (Type: {dictionary["Type"]}、" + $"SortProperty: {dictionary["SortProperty"]}、SortDirection: {dictionary["SortDirection"]}。");
-        return new OperationTarget(result1, result2, result3);
+        OperationTargetType targetType;
+        TargetFileSortProperty sortProperty;
+        ListSortDirection sortDirection;
+        if (!Enum.TryParse<OperationTargetType>(dictionary["Type"], out targetType) || !Enum.TryParse<TargetFileSortProperty>(dictionary["SortProperty"], out sortProperty) || !Enum.TryParse<ListSortDirection>(dictionary["SortDirection"], out sortDirection))
+          throw ExceptionExtensions.CreateJsonExceptionForDebug($"{nameof(OperationTarget)} 型の値が不正です (Type: {dictionary["Type"]}、" + $"SortProperty: {dictionary["SortProperty"]}、SortDirection: {dictionary["SortDirection"]}。");
+        return new OperationTarget(targetType, sortProperty, sortDirection);
       }
-      if (type == typeof (FileFilter))
+      if (type == typeof(FileFilter))
       {
-        FileFilterType result4;
-        string? str1;
-        if (!Enum.TryParse<FileFilterType>(dictionary["FilterType"], out result4) || (str1 = dictionary["FilterPattern"]) == null)
-          throw ExceptionExtensions.CreateJsonExceptionForDebug($"{nameof (FileFilter)} 型の値が不正です" + $"(FilterType: {dictionary["FilterType"]}、FilterPattern: {dictionary["FilterPattern"]})。");
-        return new FileFilter(result4, str1);
+        FileFilterType filterType;
+        string? filterPattern;
+        if (!Enum.TryParse<FileFilterType>(dictionary["FilterType"], out filterType) || (filterPattern = dictionary["FilterPattern"]) == null)
+          throw ExceptionExtensions.CreateJsonExceptionForDebug($"{nameof(FileFilter)} 型の値が不正です" + $"(FilterType: {dictionary["FilterType"]}、FilterPattern: {dictionary["FilterPattern"]})。");
+        return new FileFilter(filterType, filterPattern);
       }
-      if (type == typeof (UnknownEnumValue))
-        return new UnknownEnumValue(s, dictionary["$value"]);
+      if (type == typeof(UnknownEnumValue))
+        return new UnknownEnumValue(typeName, dictionary[ValuePropertyName]);
     }
-    throw ExceptionExtensions.CreateJsonExceptionForDebug("サポートしていない型です (型: " + s + ")。");
+    throw ExceptionExtensions.CreateJsonExceptionForDebug("サポートしていない型です (型: " + typeName + ")。");
   }
 
   public override void Write(Utf8JsonWriter writer, object value, JsonSerializerOptions options)
@@ -106,45 +105,45 @@ internal class JsonStringObjectConverter : JsonConverter<object>
     if (value is bool || value is string)
     {
       writer.WriteStartObject();
-      JsonStringObjectConverter.Write(writer, "$type", value.GetType().FullName);
-      JsonStringObjectConverter.Write(writer, "$value", value.ToString());
+      Write(writer, TypePropertyName, value.GetType().FullName);
+      Write(writer, ValuePropertyName, value.ToString());
       writer.WriteEndObject();
     }
     else if (value is Enum)
     {
       Type type = value.GetType();
       writer.WriteStartObject();
-      writer.WritePropertyName("$type");
+      writer.WritePropertyName(TypePropertyName);
       // Only plugin enums carry the assembly name, matching the two-part form Read expects.
-      if (OperationCommandExtensions.PluginAssemblies.Contains<Assembly>(type.Assembly))
-        writer.WriteStringValue(type.FullName + ", " + type.Assembly.GetName().Name);
+      if (OperationCommandExtensions.PluginAssemblies.Contains(type.Assembly))
+        writer.WriteStringValue(type.FullName + TypeNameSeparator + type.Assembly.GetName().Name);
       else
         writer.WriteStringValue(type.FullName);
-      JsonStringObjectConverter.Write(writer, "$value", value.ToString());
+      Write(writer, ValuePropertyName, value.ToString());
       writer.WriteEndObject();
     }
     else if (value is OperationTarget target)
     {
       writer.WriteStartObject();
-      JsonStringObjectConverter.Write(writer, "$type", value.GetType().FullName);
-      JsonStringObjectConverter.Write(writer, "Type", target.Type.ToString());
-      JsonStringObjectConverter.Write(writer, "SortProperty", target.SortProperty.ToString());
-      JsonStringObjectConverter.Write(writer, "SortDirection", target.SortDirection.ToString());
+      Write(writer, TypePropertyName, value.GetType().FullName);
+      Write(writer, "Type", target.Type.ToString());
+      Write(writer, "SortProperty", target.SortProperty.ToString());
+      Write(writer, "SortDirection", target.SortDirection.ToString());
       writer.WriteEndObject();
     }
     else if (value is FileFilter filter)
     {
       writer.WriteStartObject();
-      JsonStringObjectConverter.Write(writer, "$type", value.GetType().FullName);
-      JsonStringObjectConverter.Write(writer, "FilterType", filter.FilterType.ToString());
-      JsonStringObjectConverter.Write(writer, "FilterPattern", filter.FilterPattern);
+      Write(writer, TypePropertyName, value.GetType().FullName);
+      Write(writer, "FilterType", filter.FilterType.ToString());
+      Write(writer, "FilterPattern", filter.FilterPattern);
       writer.WriteEndObject();
     }
     else if (value is UnknownEnumValue unknownEnumValue)
     {
       writer.WriteStartObject();
-      JsonStringObjectConverter.Write(writer, "$type", unknownEnumValue.MissingTypeName);
-      JsonStringObjectConverter.Write(writer, "$value", unknownEnumValue.Value);
+      Write(writer, TypePropertyName, unknownEnumValue.MissingTypeName);
+      Write(writer, ValuePropertyName, unknownEnumValue.Value);
       writer.WriteEndObject();
     }
     else
@@ -154,8 +153,8 @@ internal class JsonStringObjectConverter : JsonConverter<object>
   }
 
   /// <summary>
-  ///             プロパティを書き込む。
-  ///             </summary>
+  /// プロパティを書き込む。
+  /// </summary>
   /// <param name="writer"> 書き込み先。 </param>
   /// <param name="name"> プロパティの名前。 </param>
   /// <param name="value"> プロパティの値。 </param>

@@ -46,13 +46,12 @@ public class ExecuteAppCommand : OperationCommand
                                                   "|{p}: パスワード|{p}";
 
     /// <summary>
-    /// Attaches picker metadata to the parameter entries for AppFilePath and Arguments. Both
-    /// entries must already exist when the base constructor has run, or the cast fails.
+    /// Attaches picker metadata to the parameter entries for AppFilePath and Arguments.
     /// </summary>
     public ExecuteAppCommand()
     {
-        ((IDictionary<string, object>)GetParameterData(AppFilePathParameterKey))["FileFilter"] = FileFilterData;
-        ((IDictionary<string, object>)GetParameterData(ArgumentsParameterKey))["TemplateSpecifiers"] = TemplateSpecifiersData;
+        GetParameterData(AppFilePathParameterKey)[IParameterDefinitionProvider.FileFilterDataKey] = FileFilterData;
+        GetParameterData(ArgumentsParameterKey)[IParameterDefinitionProvider.TemplateSpecifiersDataKey] = TemplateSpecifiersData;
     }
 
     public override string Name => "アプリケーションを実行する";
@@ -63,13 +62,13 @@ public class ExecuteAppCommand : OperationCommand
     {
         // A missing key or a value of the wrong type becomes null and is rejected by the check
         // below. An empty string still passes that check.
-        var workDirectory = parameters.TryGetValue(WorkDirectoryParameterKey, out var v1) ? v1 as string : null;
-        var appFilePath = parameters.TryGetValue(AppFilePathParameterKey, out var v2) ? v2 as string : null;
-        var arguments = parameters.TryGetValue(ArgumentsParameterKey, out var v3) ? v3 as string : null;
-        var password = parameters.TryGetValue(PasswordParameterKey, out var v4) ? v4 as string : null;
-        var createNoWindow = parameters.TryGetValue(CreateNoWindowParameterKey, out var v5) ? v5 as bool? : null;
-        var waitForExit = parameters.TryGetValue(WaitForExitParameterKey, out var v6) ? v6 as bool? : null;
-        var notifyError = parameters.TryGetValue(NotifyErrorParameterKey, out var v7) ? v7 as bool? : null;
+        var workDirectory = parameters.TryGetValue(WorkDirectoryParameterKey, out var workDirectoryValue) ? workDirectoryValue as string : null;
+        var appFilePath = parameters.TryGetValue(AppFilePathParameterKey, out var appFilePathValue) ? appFilePathValue as string : null;
+        var arguments = parameters.TryGetValue(ArgumentsParameterKey, out var argumentsValue) ? argumentsValue as string : null;
+        var password = parameters.TryGetValue(PasswordParameterKey, out var passwordValue) ? passwordValue as string : null;
+        var createNoWindow = parameters.TryGetValue(CreateNoWindowParameterKey, out var createNoWindowValue) ? createNoWindowValue as bool? : null;
+        var waitForExit = parameters.TryGetValue(WaitForExitParameterKey, out var waitForExitValue) ? waitForExitValue as bool? : null;
+        var notifyError = parameters.TryGetValue(NotifyErrorParameterKey, out var notifyErrorValue) ? notifyErrorValue as bool? : null;
 
         if (workDirectory is null || appFilePath is null || arguments is null || password is null ||
             createNoWindow is null || waitForExit is null || notifyError is null)
@@ -95,8 +94,8 @@ public class ExecuteAppCommand : OperationCommand
             // Only this copy gets the real password for {p}. The logged copy below is built with
             // the password masked and null, so the secret never reaches the log.
             startInfo.Arguments = OperationCommandExtensions.SetSpecialStrings(typeof(ExecuteAppCommand), arguments, file, context, false, password);
-            var arguments2 = OperationCommandExtensions.SetSpecialStrings(typeof(ExecuteAppCommand), arguments, file, context, true, null);
-            context.LogWriter.WriteData("中間データ", "アプリケーションの引数 (処理済み)", arguments2);
+            var maskedArguments = OperationCommandExtensions.SetSpecialStrings(typeof(ExecuteAppCommand), arguments, file, context, true, null);
+            context.LogWriter.WriteData("中間データ", "アプリケーションの引数 (処理済み)", maskedArguments);
         }
 
         // Process.Start can return null without throwing, for example when an existing process is
@@ -126,8 +125,8 @@ public class ExecuteAppCommand : OperationCommand
     {
         try
         {
-            var workDirectory = parameters.TryGetValue(WorkDirectoryParameterKey, out var v1) ? v1 as string : null;
-            var arguments = parameters.TryGetValue(ArgumentsParameterKey, out var v3) ? v3 as string : null;
+            var workDirectory = parameters.TryGetValue(WorkDirectoryParameterKey, out var workDirectoryValue) ? workDirectoryValue as string : null;
+            var arguments = parameters.TryGetValue(ArgumentsParameterKey, out var argumentsValue) ? argumentsValue as string : null;
             if (workDirectory is null || arguments is null)
                 throw ExceptionExtensions.CreateArgumentExceptionForDebug("不正なパラメーターが見つかりました。");
 

@@ -27,11 +27,11 @@ public class ExpandArchiveCommand : OperationCommand
 
     public override FileSystemInfo Execute(FileSystemInfo file, Dictionary<string, object> parameters, CommandContext context)
     {
-        var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var v1) ? v1 as string : null;
-        var overwrite = parameters.TryGetValue(OverwriteParameterKey, out var v2) ? v2 as bool? : null;
+        var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var directoryPathValue) ? directoryPathValue as string : null;
+        var overwrite = parameters.TryGetValue(OverwriteParameterKey, out var overwriteValue) ? overwriteValue as bool? : null;
         // Password is required to be present but is never used; the parameter description says as
         // much.
-        var password = parameters.TryGetValue(PasswordParameterKey, out var v3) ? v3 as string : null;
+        var password = parameters.TryGetValue(PasswordParameterKey, out var passwordValue) ? passwordValue as string : null;
 
         if ((directoryPath is null) || (overwrite is null) || (password is null))
             throw ExceptionExtensions.CreateArgumentExceptionForDebug("不正なパラメーターが見つかりました。");
@@ -71,7 +71,7 @@ public class ExpandArchiveCommand : OperationCommand
     {
         try
         {
-            var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var v1) ? v1 as string : null;
+            var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var directoryPathValue) ? directoryPathValue as string : null;
             if (directoryPath is null)
                 throw ExceptionExtensions.CreateArgumentExceptionForDebug("不正なパラメーターが見つかりました。");
 

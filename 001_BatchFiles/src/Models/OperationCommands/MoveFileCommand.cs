@@ -23,8 +23,8 @@ public class MoveFileCommand : OperationCommand
 
     public override FileSystemInfo Execute(FileSystemInfo file, Dictionary<string, object> parameters, CommandContext context)
     {
-        var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var v1) ? v1 as string : null;
-        var overwrite = parameters.TryGetValue(OverwriteParameterKey, out var v2) ? v2 as bool? : null;
+        var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var directoryPathValue) ? directoryPathValue as string : null;
+        var overwrite = parameters.TryGetValue(OverwriteParameterKey, out var overwriteValue) ? overwriteValue as bool? : null;
 
         if ((directoryPath is null) || (overwrite is null))
             throw ExceptionExtensions.CreateArgumentExceptionForDebug("不正なパラメーターが見つかりました。");
@@ -65,7 +65,7 @@ public class MoveFileCommand : OperationCommand
     {
         try
         {
-            var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var v1) ? v1 as string : null;
+            var directoryPath = parameters.TryGetValue(DirectoryPathParameterKey, out var directoryPathValue) ? directoryPathValue as string : null;
             if (directoryPath is null)
                 throw ExceptionExtensions.CreateArgumentExceptionForDebug("不正なパラメーターが見つかりました。");
 

@@ -38,18 +38,18 @@ public class ReplaceFileNameByRegexCommand : OperationCommand
     {
         var data = GetParameterData(ReplaceStringParameterKey);
 
-        data["TemplateSpecifiers"] = TemplateSpecifiersData;
+        data[IParameterDefinitionProvider.TemplateSpecifiersDataKey] = TemplateSpecifiersData;
     }
 
     public override string Name => "正規表現を使ってファイルの名前を置き換える";
 
     public override FileSystemInfo? Execute(FileSystemInfo file, Dictionary<string, object?> parameters, CommandContext context)
     {
-        var findString = parameters.TryGetValue(FindStringParameterKey, out var v1) ? v1 as string : null;
-        var replaceString = parameters.TryGetValue(ReplaceStringParameterKey, out var v2) ? v2 as string : null;
+        var findString = parameters.TryGetValue(FindStringParameterKey, out var findStringValue) ? findStringValue as string : null;
+        var replaceString = parameters.TryGetValue(ReplaceStringParameterKey, out var replaceStringValue) ? replaceStringValue as string : null;
         // A value that is present but not a bool becomes null here and is rejected below, same as
         // a missing key.
-        var overwrite = parameters.TryGetValue(OverwriteParameterKey, out var v3) ? v3 as bool? : null;
+        var overwrite = parameters.TryGetValue(OverwriteParameterKey, out var overwriteValue) ? overwriteValue as bool? : null;
 
         if (findString is null || replaceString is null || overwrite is null)
         {
@@ -110,8 +110,8 @@ public class ReplaceFileNameByRegexCommand : OperationCommand
     {
         try
         {
-            var findString = parameters.TryGetValue(FindStringParameterKey, out var v1) ? v1 as string : null;
-            var replaceString = parameters.TryGetValue(ReplaceStringParameterKey, out var v2) ? v2 as string : null;
+            var findString = parameters.TryGetValue(FindStringParameterKey, out var findStringValue) ? findStringValue as string : null;
+            var replaceString = parameters.TryGetValue(ReplaceStringParameterKey, out var replaceStringValue) ? replaceStringValue as string : null;
 
             if (findString is null || replaceString is null)
             {
@@ -140,7 +140,7 @@ public class ReplaceFileNameByRegexCommand : OperationCommand
 
             if (newFilePath == file.FullName)
             {
-                message += $"\nスキップ (ファイルのパスが変わりません。)";
+                message += "\nスキップ (ファイルのパスが変わりません。)";
             }
 
             return message;

@@ -18,7 +18,7 @@ public class ReplaceFileNameCommand : OperationCommand
 
     /// <summary>
     /// Pipe-separated pairs of display text and inserted text for each placeholder; the constructor
-    /// attaches it to the replace-string parameter data under "TemplateSpecifiers".
+    /// attaches it to the replace-string parameter data under TemplateSpecifiersDataKey.
     /// </summary>
     private const string TemplateSpecifiersData = "{fn}: ファイルの名前|{fn}|{FN}: ファイルの拡張子を除いた名前|{FN}|{fe}: ファイルの拡張子|{fe}|" +
                                                   "{fct:yyyyMMddHHmmss}: ファイルの作成日時|{fct:yyyyMMddHHmmss}|{fwt:yyyyMMddHHmmss}: ファイルの更新日時|{fwt:yyyyMMddHHmmss}|" +
@@ -28,10 +28,8 @@ public class ReplaceFileNameCommand : OperationCommand
 
     public ReplaceFileNameCommand()
     {
-        // Assumes the base class returns an object implementing IDictionary<string, object?> for
-        // this key; the cast throws otherwise.
-        var dictionary = (IDictionary<string, object?>)this.GetParameterData(ReplaceStringParameterKey);
-        dictionary["TemplateSpecifiers"] = TemplateSpecifiersData;
+        var dictionary = this.GetParameterData(ReplaceStringParameterKey);
+        dictionary[IParameterDefinitionProvider.TemplateSpecifiersDataKey] = TemplateSpecifiersData;
     }
 
     public override string Name => "ファイルの名前を置き換える";
