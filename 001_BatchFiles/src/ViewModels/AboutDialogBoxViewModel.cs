@@ -52,5 +52,5 @@ internal class AboutDialogBoxViewModel : DialogBoxViewModel {
     /// <summary>
     /// プラグインのリスト。
     /// </summary>
-    public IEnumerable<Tuple<string, string, string>> PluginList => Enumerable.Select(Models.OperationCommands.OperationCommandExtensions.PluginCommands, command => Tuple.Create(command.Name, command.GetType().Assembly.GetName().Name, command.Copyright));
+    public IEnumerable<Tuple<string, string, string>> PluginList => OperationCommandExtensions.PluginCommands.Select(command => Tuple.Create(command.Name, command.GetType().Assembly.GetName().Name, command.Copyright));
 }

@@ -133,7 +133,7 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
         });
 
         SelectDirectoryPathParameterCommand = new DelegateCommand(parameter => {
-            if (parameter is not ParameterViewModel parameters) {
+            if (parameter is not ParameterViewModel pathParameter) {
                 throw ExceptionExtensions.CreateArgumentExceptionForDebug($"{nameof(SelectDirectoryPathParameterCommand)} のパラメーターが不正です (パラメーター: {parameter})。");
             }
 
@@ -145,24 +145,24 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
                     throw ExceptionExtensions.CreateArgumentExceptionForDebug($"OpenFolderDialog の結果が不正です。");
                 }
 
-                parameters.Value = result.Response[0];
+                pathParameter.Value = result.Response[0];
             }
         });
 
         SelectFilePathParameterCommand = new DelegateCommand(parameter => {
-            if (parameter is not ParameterViewModel parameters) {
+            if (parameter is not ParameterViewModel pathParameter) {
                 throw ExceptionExtensions.CreateArgumentExceptionForDebug($"{nameof(SelectFilePathParameterCommand)} のパラメーターが不正です (パラメーター: {parameter})。");
             }
 
             // A missing or non-string FileFilter entry falls back to an empty filter.
-            var filter = (parameters.Data.TryGetValue("FileFilter", out var filterValue) ? filterValue as string : null);
+            var filter = (pathParameter.Data.TryGetValue(IParameterDefinitionProvider.FileFilterDataKey, out var filterValue) ? filterValue as string : null);
             var result = SendMessage(new ShowOpenFileDialogBoxMessage(filter ?? string.Empty, false));
             if (result.HasReceivedResponse) {
                 if (result.Response == null || result.Response.Length != 1) {
                     throw ExceptionExtensions.CreateArgumentExceptionForDebug($"OpenFileDialog の結果が不正です。");
                 }
 
-                parameters.Value = result.Response[0];
+                pathParameter.Value = result.Response[0];
             }
         });
     }
@@ -179,7 +179,7 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
         _ = Task.Run(UpdateTestResultAsync);
     }
 
-    int UpdateTestResultDelay = 500;
+    private const int UpdateTestResultDelay = 500;
 
     /// <summary>
     /// テストファイルに対するテスト結果を更新する。
@@ -198,10 +198,10 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
             // and tab are read only after the wait.
             await Task.Delay(UpdateTestResultDelay);
 
-            var operationCommand = BatchProject.CurrentOperation;
+            var currentOperation = BatchProject.CurrentOperation;
             // The state is checked again after the wait, because the user may have left the test
             // tab or cleared the operation in the meantime.
-            if (operationCommand == null || CurrentOperationTabIndex != TestTabIndex) {
+            if (currentOperation == null || CurrentOperationTabIndex != TestTabIndex) {
                 return;
             }
 
@@ -212,7 +212,7 @@ internal class BatchProjectDialogBoxViewModel : DialogBoxViewModel {
                 try {
                     // A test that fails on one file keeps its old result and does not stop the
                     // other files. The file index is passed twice in the context.
-                    testFiles[index].TestResult = operationCommand.Command.Test(testFiles[index].Model.FileSystemInfo, operationCommand.Model.Parameters, new CommandContext(PasswordDecryptor.Default, index, index));
+                    testFiles[index].TestResult = currentOperation.Command.Test(testFiles[index].Model.FileSystemInfo, currentOperation.Model.Parameters, new CommandContext(PasswordDecryptor.Default, index, index));
                 } catch (Exception ex) when (!ex.ForDebug()) {
                 }
             }

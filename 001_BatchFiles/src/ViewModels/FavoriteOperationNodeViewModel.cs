@@ -69,7 +69,7 @@ internal class FavoriteOperationNodeViewModel : ViewModel, ISelectable {
             if (value != this.isSelected) {
                 this.isSelected = value;
                 this.NotifyPropertyChanged(nameof(this.IsSelected));
-                this.RasiseIsSelectedChanged();
+                this.RaiseIsSelectedChanged();
             }
         }
     }
@@ -88,7 +88,7 @@ internal class FavoriteOperationNodeViewModel : ViewModel, ISelectable {
 
     public event EventHandler? IsSelectedChanged;
 
-    private void RasiseIsSelectedChanged() {
+    private void RaiseIsSelectedChanged() {
         this.IsSelectedChanged?.Invoke(this, EventArgs.Empty);
     }
 }

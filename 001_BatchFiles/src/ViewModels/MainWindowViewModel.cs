@@ -11,7 +11,7 @@ namespace BatchFiles.ViewModels;
 
 internal class MainWindowViewModel : WindowViewModel {
     private BatchProjectTask? task;
-    private CancellationTokenSource? taskCancellRequester;
+    private CancellationTokenSource? taskCancellationTokenSource;
     private bool batchProjectRunning;
 
     public MainWindowViewModel(SortedObservableCollection<BatchProject> batchProjects) {
@@ -46,7 +46,7 @@ internal class MainWindowViewModel : WindowViewModel {
                 // The task receives a snapshot list of the current target files; later changes to
                 // the list do not affect this run.
                 this.task = selectedItems[0].Model.CreateTask(this.TargetFiles.ModelItems.Select(item => item.FileSystemInfo).ToList());
-                this.taskCancellRequester = new CancellationTokenSource();
+                this.taskCancellationTokenSource = new CancellationTokenSource();
                 // The loop runs once per attempt: the first start, then one resume for each time
                 // the user chooses to continue after a failure.
                 while (true) {
@@ -54,18 +54,18 @@ internal class MainWindowViewModel : WindowViewModel {
                         switch (this.task.Status) {
                             case BatchProjectTaskStatus.WaitingToRun:
                                 // Reaching break after a successful await leaves the loop.
-                                await this.task.StartAsync(this.taskCancellRequester.Token);
+                                await this.task.StartAsync(this.taskCancellationTokenSource.Token);
                                 break;
                             case BatchProjectTaskStatus.Canceled:
-                                await this.task.ResumeNextAsync(this.taskCancellRequester.Token);
+                                await this.task.ResumeNextAsync(this.taskCancellationTokenSource.Token);
                                 break;
                             default:
                                 throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug($"タスクの状態が異常です (状態: {this.task.Status})。");
                         }
                         break;
                     } catch (Exception ex) when (!ex.ForDebug()) {
-                        const string Message2 = "問題が発生したため、一括処理を中断しました。\n一括処理を終了しますか？\n(ダイアログを閉じた場合は一括処理を終了します)";
-                        var message = this.SendMessage(new ShowTaskLogDialogBoxMessage("一括処理を終了しますか？", Message2, "ログ", this.task.LogItems, TaskLogFilter.RecentOperation, "終了する", "終了しないで次から再開する", null, 0));
+                        const string FailureMessage = "問題が発生したため、一括処理を中断しました。\n一括処理を終了しますか？\n(ダイアログを閉じた場合は一括処理を終了します)";
+                        var message = this.SendMessage(new ShowTaskLogDialogBoxMessage("一括処理を終了しますか？", FailureMessage, "ログ", this.task.LogItems, TaskLogFilter.RecentOperation, "終了する", "終了しないで次から再開する", null, 0));
                         // Closing the dialog without a response and choosing button 0 ("終了する")
                         // both end the run; only button 1 resumes from the next step.
                         if (!message.HasReceivedResponse || message.Response == 0) {
@@ -95,17 +95,17 @@ internal class MainWindowViewModel : WindowViewModel {
                 // Clearing these fields turns CancelBatchProjectCommand's CanExecute false until
                 // the next run.
                 this.task = null;
-                this.taskCancellRequester = null;
+                this.taskCancellationTokenSource = null;
             }
         }, parameter => !this.BatchProjectRunning && this.BatchProjects.Items.SelectedItems.Count == 1);
         this.CancelBatchProjectCommand = new DelegateCommand(parameter => {
             // Cancel is allowed once per run; after that IsCancellationRequested disables the
             // command.
-            if (this.taskCancellRequester is null || this.taskCancellRequester.IsCancellationRequested) {
+            if (this.taskCancellationTokenSource is null || this.taskCancellationTokenSource.IsCancellationRequested) {
                 throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("不正な状態でプロジェクトを中断しようとしました。");
             }
-            this.taskCancellRequester.Cancel();
-        }, parameter => this.taskCancellRequester is not null && !this.taskCancellRequester.IsCancellationRequested);
+            this.taskCancellationTokenSource.Cancel();
+        }, parameter => this.taskCancellationTokenSource is not null && !this.taskCancellationTokenSource.IsCancellationRequested);
     }
 
     public BatchProjectsViewModel BatchProjects { get; }

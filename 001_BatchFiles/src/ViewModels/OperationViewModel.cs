@@ -157,13 +157,13 @@ namespace BatchFiles.ViewModels
 			foreach (var p in this.Model.Parameters) {
 				// A new view model is built for every parameter on each refresh, so bindings to
 				// old instances see the collections replaced rather than updated.
-				var model = new ParameterViewModel(this.Model.Parameters, p.Key, this.Model);
-				this.parameters.Add(model);
-				if (model.IsTestParameter) {
-					this.testParameters.Add(model);
+				var parameter = new ParameterViewModel(this.Model.Parameters, p.Key, this.Model);
+				this.parameters.Add(parameter);
+				if (parameter.IsTestParameter) {
+					this.testParameters.Add(parameter);
 
 					// テスト値が変更されたとき、テスト値を更新がされたことを伝えるイベントを発生させる
-					model.PropertyChanged += TestParameter_PropertyChanged;
+					parameter.PropertyChanged += TestParameter_PropertyChanged;
 				}
 			}
 		}

@@ -145,7 +145,7 @@ namespace BatchFiles.ViewModels
 			});
 
 			PasteCommand = new DelegateCommand(parameter => {
-				if (AppSettings.Default.Clipboard is IDataObject dataObject && dataObject.GetData(typeof(DragDropEffects)) is var obj && obj is DragDropEffects effects && dataObject.GetData(typeof(System.Collections.Generic.List<Operation>)) is System.Collections.Generic.List<Operation> copy) {
+				if (AppSettings.Default.Clipboard is IDataObject dataObject && dataObject.GetData(typeof(DragDropEffects)) is DragDropEffects effects && dataObject.GetData(typeof(System.Collections.Generic.List<Operation>)) is System.Collections.Generic.List<Operation> copy) {
 					var selectedIndices = this.Items.SelectedIndices;
 					this.Items.DeselectAllItems();
 					// With no selection the items are appended at the end. Otherwise they go
@@ -220,11 +220,11 @@ namespace BatchFiles.ViewModels
 				}
 				// Processing in ascending order packs the selected items into consecutive slots,
 				// starting one above the topmost. A selection at 2 and 4 ends up at 1 and 2.
-				var index1 = selectedIndices.Min() - 1;
-				var index2 = 0;
+				var newIndex = selectedIndices.Min() - 1;
+				var offset = 0;
 				foreach (var index in selectedIndices.Order()) {
-					this.ModelItems.Move(index, index1 + index2);
-					index2++;
+					this.ModelItems.Move(index, newIndex + offset);
+					offset++;
 				}
 			}, parameter => {
 				if (this.batchProject != null) {
@@ -242,13 +242,13 @@ namespace BatchFiles.ViewModels
 					throw ExceptionExtensions.CreateInvalidOperationExceptionForDebug("不正な状態でファイル操作を下に移動しようとしました。");
 				}
 				// Processing in descending order packs the items upwards from one below the
-				// bottommost, because each Move fills index1 + index2. A selection at 1 and 3 ends
+				// bottommost, because each Move fills newIndex + offset. A selection at 1 and 3 ends
 				// up at 3 and 4.
-				var index1 = selectedIndices.Max() + 1;
-				var index2 = 0;
+				var newIndex = selectedIndices.Max() + 1;
+				var offset = 0;
 				foreach (var index in selectedIndices.OrderDescending()) {
-					this.ModelItems.Move(index, index1 + index2);
-					index2--;
+					this.ModelItems.Move(index, newIndex + offset);
+					offset--;
 				}
 			}, parameter => {
 				if (this.batchProject != null) {

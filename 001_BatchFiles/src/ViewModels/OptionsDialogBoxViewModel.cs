@@ -421,11 +421,11 @@ internal class OptionsDialogBoxViewModel : DialogBoxViewModel
 	private (FavoriteOperationNodeViewModel? parent, FavoriteOperationNodeViewModel? item)? GetInfoFromSelectedItems()
 	{
 		// よく使う操作のコレクションで選択しているノードを探す
-		if (this.FavoriteOperations.SelectedItems is IList<FavoriteOperationNodeViewModel> selectedItems1 && selectedItems1.Count == 1)
+		if (this.FavoriteOperations.SelectedItems is IList<FavoriteOperationNodeViewModel> topLevelSelectedItems && topLevelSelectedItems.Count == 1)
 		{
 			// Only a single selection counts; zero or several selected nodes at one level fall
 			// through to the folder search.
-			return (null, selectedItems1[0]);
+			return (null, topLevelSelectedItems[0]);
 		}
 
 		// よく使う操作のコレクションで選択しているノードがない、あるいは複数なので下位階層のノードで選択しているノードを探す
@@ -434,11 +434,11 @@ internal class OptionsDialogBoxViewModel : DialogBoxViewModel
 			// Only folders hold child nodes, so plain nodes are skipped; the search goes one level
 			// deep only.
 			if (viewModel.Type != FavoriteOperationNodeType.NodeFolder) continue;
-			if (viewModel.Nodes.SelectedItems is IList<FavoriteOperationNodeViewModel> selectedItems2 && selectedItems2.Count == 1)
+			if (viewModel.Nodes.SelectedItems is IList<FavoriteOperationNodeViewModel> childSelectedItems && childSelectedItems.Count == 1)
 			{
 				// The first folder with exactly one selected child wins; if no folder has one, the
 				// result is null.
-				return (viewModel, selectedItems2[0]);
+				return (viewModel, childSelectedItems[0]);
 			}
 		}
 

@@ -408,7 +408,7 @@ namespace BatchFiles.ViewModels
                 // それ以外の場合
 
                 // "TemplateSpecifiers" が存在する場合
-                if (Data["TemplateSpecifiers"] is string templateSpecifiers)
+                if (Data[IParameterDefinitionProvider.TemplateSpecifiersDataKey] is string templateSpecifiers)
                 {
                     // The Data entry alternates specifier and name. For example,
                     // "%Name%|ファイル名|%Ext%|拡張子" splits into 4 parts and gives 2 pairs. An odd part

@@ -16,7 +16,7 @@ namespace BatchFiles.ViewModels
     /// <summary>
     /// 対象ファイルのビューモデルです。
     /// </summary>
-    internal partial class TargetFilesViewModel : ViewModel
+    internal class TargetFilesViewModel : ViewModel
     {
         /// <summary>
         /// <see cref="MyLibrary.Mvvm.Messaging.Messenger"/> を取得します。
@@ -60,8 +60,7 @@ namespace BatchFiles.ViewModels
         /// <summary>
         /// 対象ファイルの並べ替えの設定を取得または設定します。
         /// </summary>
-        private partial FileSortOptions? SortOptions { get; set; }
-        private partial FileSortOptions? SortOptions
+        private FileSortOptions? SortOptions
         {
             get => this.sortOptions;
             set

@@ -16,12 +16,12 @@ namespace BatchFiles.Views
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // Exactly three values are expected in this order: the node type, then the geometry
-            // for leaves, then the geometry for nodes.
+            // for folders, then the geometry for operations.
             if (values?.Length is 3
                 && values[0] is Models.FavoriteOperationNodeType nodeType
-                && values[1] is Geometry geometry1
-                && values[2] is Geometry geometry2)
-                return nodeType == Models.FavoriteOperationNodeType.Node ? geometry2 : geometry1;
+                && values[1] is Geometry folderGeometry
+                && values[2] is Geometry operationGeometry)
+                return nodeType == Models.FavoriteOperationNodeType.Node ? operationGeometry : folderGeometry;
             // UnsetValue lets the binding use its fallback while the inputs are incomplete.
             return DependencyProperty.UnsetValue;
         }
